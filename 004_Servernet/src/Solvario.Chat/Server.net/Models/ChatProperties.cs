@@ -1,0 +1,8 @@
+namespace Solvario.Fivem.Chat.Server.Models
+{
+    public enum MeType
+    {
+        Me,
+        MeRed
+    }
+}
