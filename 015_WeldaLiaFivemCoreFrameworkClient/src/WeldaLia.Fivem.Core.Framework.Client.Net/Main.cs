@@ -36,6 +36,7 @@ namespace Core.Framework.Client
             }));
 
             BaseScript.TriggerServerEvent("PD:Server:Aop:UpdateClient");
+            BaseScript.TriggerServerEvent("PD:Server:Maintenance:ProcessPlayer");
 
             RegisterNUICallback("spawnAsAt", NUICallback_PlayAsCharacter);
             RegisterNUICallback("createNewCharacter", NUICallback_CreateCharacter);

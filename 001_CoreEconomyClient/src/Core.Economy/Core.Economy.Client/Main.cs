@@ -102,7 +102,7 @@ namespace Core.Economy.Client
 
             if (_currentCharacter is null || _isUIOpen || ClientPed.CannotDoAction() || ClientPed.IsInVehicle()) return;
             if (_closestEconLocation is null) return;
-            if (_isUIOpen && !_IsCloseEnoughForUI) return;
+            if (!_IsCloseEnoughForUI) return;
             Screen.DisplayHelpTextThisFrame(
                 $"Press ~y~E ~w~to {(_closestEconLocation.IsATM ? "access this ATM" : "speak to this Bank Teller")}.");
             if (Controls.IsKeyJustPressed(Controls.Keys.E)) OpenNUI();
@@ -195,7 +195,7 @@ namespace Core.Economy.Client
             var rank = _currentUser.GetRankForDepartment(_currentCharacter.DepartmentId).RankName;
             var salary = _currentUser.GetRankForDepartment(_currentCharacter.DepartmentId).Salary;
             ModifyCharacterCash(salary);
-            var message = _currentCharacter.Department.Type == DepartmentType.Unemployment
+            var message = (DepartmentType)_currentCharacter.Department.Type == DepartmentType.Unemployment
                 ? $"{salaryMessage} ${salary} in unemployment checks"
                 : $"{salaryMessage} ${salary} for your job as: {rank}";
 

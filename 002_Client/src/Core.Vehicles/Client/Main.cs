@@ -38,7 +38,7 @@ namespace Core.Vehicles.Client
         [Command("dmv")]
         internal void OnDmvCommand()
         {
-            if (_currentCharacter == null || _currentCharacter.Department.Type != DepartmentType.Civ)
+            if (_currentCharacter == null || (DepartmentType)_currentCharacter.Department.Type != DepartmentType.Civ)
             {
                 TriggerEvent(Constants.FRAMEWORK_SEND_MESSAGE, (int)ChatTemplate.Error, "You must be playing as a Civilian character through the Framework to access the DMV");
                 return;

@@ -65,6 +65,12 @@ namespace Solvario.Fivem.Chat.Server
             Debug.WriteLine($"PDCHAT: {GetPlayerName(player)} ({_characterNames[sourceS].FullName}) ({player.Handle}) - /twotter {message}");
         }
 
+        [EventHandler("_chat:logRegistration")]
+        internal void OnLogRegistration([FromSource] Player player, string platform, string name, string characterName)
+        {
+            Debug.WriteLine($"PDCHAT: {GetPlayerName(player)} ({characterName}) ({player.Handle}) - registered {platform} name {name}");
+        }
+
         [EventHandler("PD:Server:Chat:StoreCharacter")]
         internal void OnStoreCharacter([FromSource] Player player, string firstName, string lastName, int departmentType)
         {

@@ -2,7 +2,6 @@ using CitizenFX.Core;
 using CitizenFX.Core.Native;
 using Solvario.Fivem.Common;
 using Solvario.Fivem.Common.Client;
-using Solvario.Fivem.Common.Client.GTA;
 using Solvario.Fivem.Core.Models;
 using Solvario.Fivem.Chat.Client.Models;
 using System;

@@ -29,6 +29,15 @@ namespace Solvario.Fivem.Core.Framework.Server
 
         #region Users & Characters
 
+        [EventHandler("playerConnecting")]
+        internal async void OnPlayerConnecting([FromSource] Player player, string playerName, dynamic setKickReason, dynamic deferrals)
+        {
+            deferrals.defer();
+            User user = await UserService.GetUserFromLicense(GetSteamId(player), GetDiscordId(player));
+            TriggerEvent("PD:Server:Maintenance:NewConnection", GetLicenseId(player, false), user?.Name ?? playerName, user?.UserId ?? 0);
+            deferrals.done();
+        }
+
         [EventHandler("PD:Server:Framework:GetUserFromId")]
         internal async void OnGetUserById([FromSource] Player player, string guid, List<object> args)
         {
@@ -258,6 +267,13 @@ namespace Solvario.Fivem.Core.Framework.Server
         #endregion
 
         #region Patrol Logs
+
+        [EventHandler("PD:Server:Aop:UpdateClient")]
+        internal async void OnAopUpdateClient([FromSource] Player player)
+        {
+            string aop = await PatrolService.GetAopForServer(GetConvar("seltaria_service_name", ""));
+            player.TriggerEvent("PD:Client:Framework:SendAop", aop);
+        }
 
         [EventHandler("PD:Server:CB:GetCurrentAop")]
         internal async void OnGetAOP(string guid, List<object> args)

@@ -1,0 +1,7 @@
+namespace Solvario.Fivem.Core.Models
+{
+    public class AreaOfPatrol
+    {
+        public string Name { get; set; }
+    }
+}

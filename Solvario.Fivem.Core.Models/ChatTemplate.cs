@@ -1,0 +1,7 @@
+namespace Solvario.Fivem.Models.Chat
+{
+    public enum ChatTemplate
+    {
+        Error = 3
+    }
+}

@@ -1,0 +1,9 @@
+namespace Solvario.Fivem.Core.Models
+{
+    public enum DepartmentType
+    {
+        UNASSIGNED = 0,
+        Civ = 4,
+        Unemployment = 5
+    }
+}

@@ -1,0 +1,9 @@
+namespace Solvario.Fivem.Core.Models
+{
+    public class PropertyCoordinate
+    {
+        public float X { get; set; }
+        public float Y { get; set; }
+        public float Z { get; set; }
+    }
+}

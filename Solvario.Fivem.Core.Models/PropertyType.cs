@@ -1,0 +1,8 @@
+namespace Solvario.Fivem.Core.Models
+{
+    public class PropertyType
+    {
+        public int PropertyTypeId { get; set; }
+        public string PropertyTypeName { get; set; }
+    }
+}
