@@ -12,7 +12,7 @@ namespace Solvario.Fivem.Tests
 {
     /// <summary>
     /// One run of the program as DESIGN.md starts it: the API stand-in, then the host with the root server.cfg.
-    /// Expect() looks for a printed line after the last line it matched (or after the last Send).
+    /// Expect() looks for a line printed since the last Send.
     /// </summary>
     public sealed class Session : IDisposable
     {
@@ -50,7 +50,7 @@ namespace Solvario.Fivem.Tests
             _mark = Host.Send(line);
         }
 
-        /// <summary>Waits for a line containing every part, printed after the mark; moves the mark past it.</summary>
+        /// <summary>Waits for a line containing every part, printed since the last Send.</summary>
         public string Expect(params string[] parts)
         {
             return Expect(15, parts);
@@ -58,13 +58,10 @@ namespace Solvario.Fivem.Tests
 
         public string Expect(double seconds, params string[] parts)
         {
-            var index = _mark;
-            var line = Host.WaitFor(l => index++ >= 0 && parts.All(l.Contains), TimeSpan.FromSeconds(seconds), _mark);
-            _mark = index;
-            return line;
+            return Host.WaitFor(l => parts.All(l.Contains), TimeSpan.FromSeconds(seconds), _mark);
         }
 
-        /// <summary>Asserts that no line containing every part is printed after the mark within the time.</summary>
+        /// <summary>Asserts that no line containing every part is printed since the last Send within the time.</summary>
         public void Absent(double seconds, params string[] parts)
         {
             Thread.Sleep(TimeSpan.FromSeconds(seconds));
@@ -104,22 +101,32 @@ namespace Solvario.Fivem.Tests
             return id;
         }
 
-        /// <summary>The JSON of a NUI message of a resource (the last one of that type printed after the mark).</summary>
+        /// <summary>The JSON of the first NUI message of a resource of that type printed since the last Send.</summary>
         public JObject Nui(int id, string resource, string type)
         {
             var line = Expect($"[{id}] nui {resource} ", type);
             return JObject.Parse(line.Substring(line.IndexOf('{')));
         }
 
-        /// <summary>Plays as the named character of the user's list (without a teleport) and waits for the framework's message.</summary>
-        public JObject PlayAs(int id, string firstName)
+        /// <summary>The JSON of a character of the framework UI's last list, as the page posts it.</summary>
+        public string Character(int id, string firstName)
         {
             var line = Host.Output.Last(l => l.StartsWith($"[{id}] nui core ") && l.Contains("CORE_SEND_CHARACTERS_AND_DATA"));
-            var character = JObject.Parse(line.Substring(line.IndexOf('{')))["characters"]
-                .First(c => (string)c["FirstName"] == firstName);
-            Post(id, "core", "spawnAsAt", new { json = character.ToString(Newtonsoft.Json.Formatting.None) });
+            return JObject.Parse(line.Substring(line.IndexOf('{')))["characters"]
+                .First(c => (string)c["FirstName"] == firstName).ToString(Newtonsoft.Json.Formatting.None);
+        }
+
+        /// <summary>Plays as the named character of the user's list (without a teleport) and waits for the framework's message.</summary>
+        public void PlayAs(int id, string firstName)
+        {
+            Post(id, "core", "spawnAsAt", new { json = Character(id, firstName) });
             Expect($"[{id}] ", "You are now playing as " + firstName);
-            return (JObject)character;
+        }
+
+        public void PlayAsAt(int id, string firstName, string x, string y, string z)
+        {
+            Post(id, "core", "spawnAsAt", new { json = Character(id, firstName), xPos = x, yPos = y, zPos = z });
+            Expect($"[{id}] ", "You are now playing as " + firstName);
         }
 
         /// <summary>Posts to a NUI callback of a resource what its page would.</summary>
