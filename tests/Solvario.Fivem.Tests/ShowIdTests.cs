@@ -1,0 +1,80 @@
+using Xunit;
+
+namespace Solvario.Fivem.Tests
+{
+    [Collection("host")]
+    public class ShowIdTests
+    {
+        private static Session TwoPlayers(string alice, string bob)
+        {
+            var s = new Session();
+            s.Connect(Session.Alice);
+            s.Connect(Session.Bob);
+            s.PlayAs(1, alice);
+            s.PlayAs(2, bob);
+            return s;
+        }
+
+        [Fact]
+        public void IdShowsNameAndDateOfBirth()
+        {
+            using var s = new Session();
+            s.Connect(Session.Alice);
+            s.PlayAs(1, "Jane");
+            s.Send("1 command id");
+            s.Expect("[1] notify ~o~Name: Jane Doe\\nDOB: 07/21/1992");
+        }
+
+        [Fact]
+        public void ShowsTheLicenceToTheNearestOrGivenPlayer()
+        {
+            using var s = TwoPlayers("Jane", "Bob");
+            s.Send("1 command showid");
+            s.Expect("[1] notify ~o~Drivers License\\nName: Jane Doe");
+            s.Expect("[1] anim random@atm_robbery@return_wallet_male return_wallet_positive_b_player");
+            s.Expect("[server] showid: SHOWID: ", "has showed a driver's license to");
+            var shown = s.Nui(2, "showid", "displayLicense");
+            Assert.Equal("Jane", (string)shown["license"]["FirstName"]);
+            Assert.False((bool)shown["isFake"]);
+            Assert.Equal(1, (int)shown["player"]);
+
+            s.Send("2 command viewlastid");
+            Assert.Equal("Jane", (string)s.Nui(2, "showid", "displayLicense")["license"]["FirstName"]);
+
+            s.Send("2 pos 500 500 72");
+            s.Send("1 command showfakeid 2");
+            var fake = s.Nui(2, "showid", "displayLicense");
+            Assert.True((bool)fake["isFake"]);
+            Assert.NotEqual("Jane", (string)fake["license"]["FirstName"]);
+        }
+
+        [Fact]
+        public void ShowIdChecks()
+        {
+            using var s = new Session();
+            s.Connect(Session.Alice);
+            s.Send("1 command showid");
+            s.Expect("[1] notify ~r~No one found to show your license to.");
+            s.Connect(Session.Bob);
+            s.Send("1 command showid");
+            s.Expect("[1] notify ~r~Unable to find your character.");
+            s.PlayAs(1, "John");
+            s.Send("1 command showfakeid");
+            s.Expect("[1] notify ~r~You do not have a Drivers License.");
+            s.Send("2 pos 10 0 72");
+            s.Send("1 command showid");
+            s.Expect("[1] notify ~r~No one found to show your license to.");
+        }
+
+        [Fact]
+        public void FirstRespondersShowTheirBadge()
+        {
+            using var s = TwoPlayers("John", "Bob");
+            s.Send("1 command showbadge");
+            s.Expect("[1] notify ~o~Badge: Officer John Law");
+            var badge = s.Nui(2, "showid", "displayBadge")["badge"];
+            Assert.Equal("1A-01", (string)badge["UnitNumber"]);
+            Assert.Equal("Officer", (string)badge["Rank"]);
+        }
+    }
+}
