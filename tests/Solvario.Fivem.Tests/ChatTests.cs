@@ -5,16 +5,6 @@ namespace Solvario.Fivem.Tests
     [Collection("host")]
     public class ChatTests
     {
-        private static Session TwoPlayers(string alice, string bob)
-        {
-            var s = new Session();
-            s.Connect(Session.Alice);
-            s.Connect(Session.Bob);
-            s.PlayAs(1, alice);
-            s.PlayAs(2, bob);
-            return s;
-        }
-
         [Fact]
         public void TOpensTheChatWithItsSuggestions()
         {
@@ -30,9 +20,7 @@ namespace Solvario.Fivem.Tests
         [Fact]
         public void MessagesReachEveryoneUnderTheCharactersName()
         {
-            using var s = new Session();
-            s.Connect(Session.Alice);
-            s.Connect(Session.Bob);
+            using var s = Session.TwoPlayers();
             s.Send("1 nui chat chatResult {\"message\":\"anyone?\"}");
             s.Absent(1, "anyone?");
             s.PlayAs(1, "Jane");
@@ -47,7 +35,7 @@ namespace Solvario.Fivem.Tests
         [Fact]
         public void MeAndOocReachPlayersNearby()
         {
-            using var s = TwoPlayers("Jane", "Bob");
+            using var s = Session.TwoPlayers("Jane", "Bob");
             s.Send("1 command me waves");
             s.Expect("[2] nui chat ", "\"template\":\"me\"", "[\"Jane Doe\",\"waves\"]");
             s.Send("1 command mer bleeds");
@@ -67,7 +55,7 @@ namespace Solvario.Fivem.Tests
         [Fact]
         public void RadioIsForFirstRespondersByJurisdiction()
         {
-            using var s = TwoPlayers("John", "Bob");
+            using var s = Session.TwoPlayers("John", "Bob");
             s.Send("1 command rt LS 10-8");
             s.Expect("[1] nui chat ", "\"color\":\"rt\"", "[\"John Law\",\"LS\",\"10-8\"]");
             s.Absent(1, "[2] nui chat ", "10-8");
@@ -86,7 +74,7 @@ namespace Solvario.Fivem.Tests
         [Fact]
         public void TwotterAndDarkWeb()
         {
-            using var s = TwoPlayers("John", "Bob");
+            using var s = Session.TwoPlayers("John", "Bob");
             s.Send("2 command settwotter bobby");
             s.Expect("[2] nui chat ", "Twotter account information updated.");
             s.Expect("[server] chat: PDCHAT: Bob Builder C-102 (Bob Stone) (2) - registered Twotter name bobby2");

@@ -130,11 +130,7 @@ namespace Solvario.Fivem.Tests
         [Fact]
         public void GiveCashBetweenPlayers()
         {
-            using var s = new Session();
-            s.Connect(Session.Alice);
-            s.Connect(Session.Bob);
-            s.PlayAs(1, "Jane");
-            s.PlayAs(2, "Bob");
+            using var s = Session.TwoPlayers("Jane", "Bob");
             s.Send("1 command givecash 2 100");
             s.Expect("[1] nui chat ", "You have given $100 to Bob Stone");
             s.Expect("[2] nui chat ", "You have been given $100 by Jane Doe");

@@ -29,9 +29,7 @@ namespace Solvario.Fivem.Tests
         [Fact]
         public void ConsoleCommandsOnlyFromTheConsole()
         {
-            using var s = new Session();
-            s.Connect(Session.Alice);
-            s.Connect(Session.Bob);
+            using var s = Session.TwoPlayers();
             s.Send("server playerlist");
             s.Expect("[server] maintenance: MAINTENANCE: There are currently 2 active players, and 0 pending players.");
             s.Send("server ping 2");
@@ -51,9 +49,7 @@ namespace Solvario.Fivem.Tests
         [Fact]
         public void HttpPlayersAndKick()
         {
-            using var s = new Session();
-            s.Connect(Session.Alice);
-            s.Connect(Session.Bob);
+            using var s = Session.TwoPlayers();
             using var http = new HttpClient();
             var players = JArray.Parse(http.GetStringAsync("http://127.0.0.1:30120/maintenance/players").Result);
             Assert.Equal(new[] { "Alice Admin", "Bob Builder" }, players.Select(p => (string)p["Name"]));
@@ -81,9 +77,7 @@ namespace Solvario.Fivem.Tests
         [Fact]
         public void ScopeChangesAreRelayed()
         {
-            using var s = new Session();
-            s.Connect(Session.Alice);
-            s.Connect(Session.Bob);
+            using var s = Session.TwoPlayers();
             s.Send("1 listen PD:Client:PlayerLeftScope");
             s.Send("1 listen PD:Client:PlayerEnteredScope");
             s.Send("2 pos 1000 1000 72");

@@ -5,18 +5,10 @@ namespace Solvario.Fivem.Tests
     [Collection("host")]
     public class PriorityTests
     {
-        private static Session TwoPlayers()
-        {
-            var s = new Session();
-            s.Connect(Session.Alice);
-            s.Connect(Session.Bob);
-            return s;
-        }
-
         [Fact]
         public void PriorityCommandSendsTheServersEvents()
         {
-            using var s = TwoPlayers();
+            using var s = Session.TwoPlayers();
             s.PlayAs(2, "Bob");
             s.Expect("[2] notify Priority: ~g~Priorities available~s~");
             s.Send("2 command priority s");
@@ -33,7 +25,7 @@ namespace Solvario.Fivem.Tests
         [Fact]
         public void OnePriorityAtATimeEndedByItsStarterOrStaff()
         {
-            using var s = TwoPlayers();
+            using var s = Session.TwoPlayers();
             s.Send("2 command priority start");
             s.Expect("[2] notify Priority: ~r~Priority in progress~s~");
             s.Send("1 command priority start");
@@ -59,7 +51,7 @@ namespace Solvario.Fivem.Tests
         [Fact]
         public void StartersDropEndsItUnlessTheyReturnOrHandItOver()
         {
-            using var s = TwoPlayers();
+            using var s = Session.TwoPlayers();
             s.Send("2 command priority start");
             s.Expect("[1] notify Priority: ~r~Priority in progress~s~ (Bob)");
             s.Send("drop 2");

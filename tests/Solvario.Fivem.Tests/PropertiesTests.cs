@@ -97,9 +97,7 @@ namespace Solvario.Fivem.Tests
         [Fact]
         public void KnockingAcceptedAndDenied()
         {
-            using var s = new Session();
-            s.Connect(Session.Alice);
-            s.Connect(Session.Bob);
+            using var s = Session.TwoPlayers();
             s.Post(2, "core", "spawnAsAt", new { json = s.Character(2, "Bob"), ownershipId = "1" });
             s.Expect("[2] teleport -1010.00 -1000.00 -50.00");
             s.Expect("[2] conceal 1 true");

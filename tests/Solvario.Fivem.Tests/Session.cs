@@ -45,6 +45,21 @@ namespace Solvario.Fivem.Tests
             Host.Start();
         }
 
+        /// <summary>Alice is player 1 and Bob player 2, each playing as the named character when one is given.</summary>
+        public static Session TwoPlayers(string alice = null, string bob = null)
+        {
+            var s = new Session();
+            s.Connect(Alice);
+            s.Connect(Bob);
+            if (alice != null)
+            {
+                s.PlayAs(1, alice);
+                s.PlayAs(2, bob);
+            }
+
+            return s;
+        }
+
         public void Send(string line)
         {
             _mark = Host.Send(line);

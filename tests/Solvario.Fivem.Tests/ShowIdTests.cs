@@ -5,16 +5,6 @@ namespace Solvario.Fivem.Tests
     [Collection("host")]
     public class ShowIdTests
     {
-        private static Session TwoPlayers(string alice, string bob)
-        {
-            var s = new Session();
-            s.Connect(Session.Alice);
-            s.Connect(Session.Bob);
-            s.PlayAs(1, alice);
-            s.PlayAs(2, bob);
-            return s;
-        }
-
         [Fact]
         public void IdShowsNameAndDateOfBirth()
         {
@@ -28,7 +18,7 @@ namespace Solvario.Fivem.Tests
         [Fact]
         public void ShowsTheLicenceToTheNearestOrGivenPlayer()
         {
-            using var s = TwoPlayers("Jane", "Bob");
+            using var s = Session.TwoPlayers("Jane", "Bob");
             s.Send("1 command showid");
             s.Expect("[1] notify ~o~Drivers License\\nName: Jane Doe");
             s.Expect("[1] anim random@atm_robbery@return_wallet_male return_wallet_positive_b_player");
@@ -69,7 +59,7 @@ namespace Solvario.Fivem.Tests
         [Fact]
         public void FirstRespondersShowTheirBadge()
         {
-            using var s = TwoPlayers("John", "Bob");
+            using var s = Session.TwoPlayers("John", "Bob");
             s.Send("1 command showbadge");
             s.Expect("[1] notify ~o~Badge: Officer John Law");
             var badge = s.Nui(2, "showid", "displayBadge")["badge"];
