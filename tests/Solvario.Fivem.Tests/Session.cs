@@ -40,24 +40,40 @@ namespace Solvario.Fivem.Tests
             _api.ErrorDataReceived += (_, e) => OnApiLine(e.Data);
             _api.BeginOutputReadLine();
             _api.BeginErrorReadLine();
-            ExpectApi("api listening");
-            Host = new Host(Path.Combine(Root, "server.cfg"));
-            Host.Start();
+            try
+            {
+                ExpectApi("api listening");
+                Host = new Host(Path.Combine(Root, "server.cfg"));
+                Host.Start();
+            }
+            catch
+            {
+                Dispose();
+                throw;
+            }
         }
 
         /// <summary>Alice is player 1 and Bob player 2, each playing as the named character when one is given.</summary>
         public static Session TwoPlayers(string alice = null, string bob = null)
         {
             var s = new Session();
-            s.Connect(Alice);
-            s.Connect(Bob);
-            if (alice != null)
+            try
             {
-                s.PlayAs(1, alice);
-                s.PlayAs(2, bob);
-            }
+                s.Connect(Alice);
+                s.Connect(Bob);
+                if (alice != null)
+                {
+                    s.PlayAs(1, alice);
+                    s.PlayAs(2, bob);
+                }
 
-            return s;
+                return s;
+            }
+            catch
+            {
+                s.Dispose();
+                throw;
+            }
         }
 
         public void Send(string line)
@@ -152,7 +168,7 @@ namespace Solvario.Fivem.Tests
 
         public void Dispose()
         {
-            Host.Dispose();
+            Host?.Dispose();
             if (!_api.HasExited)
             {
                 _api.Kill();
