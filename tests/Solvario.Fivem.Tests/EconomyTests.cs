@@ -1,4 +1,5 @@
 using System.Net.Http;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace Solvario.Fivem.Tests
@@ -61,7 +62,7 @@ namespace Solvario.Fivem.Tests
         }
 
         [Fact]
-        public void BankChecks()
+        public async Task BankChecks()
         {
             using var s = new Session();
             s.Connect(Session.Alice);
@@ -87,7 +88,7 @@ namespace Solvario.Fivem.Tests
             {
                 var request = new HttpRequestMessage(HttpMethod.Put, "http://127.0.0.1:5000/api/economy/account/modifyBalance/1/-500");
                 request.Headers.Add("X-SELTARIA-FIVEMKEY", "local-dev-key");
-                Assert.Equal("-400", http.Send(request).Content.ReadAsStringAsync().Result);
+                Assert.Equal("-400", await (await http.SendAsync(request)).Content.ReadAsStringAsync());
             }
 
             s.Post(1, "economy", "closeUI", new { });

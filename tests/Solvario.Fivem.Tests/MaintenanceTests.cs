@@ -3,6 +3,7 @@ using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -47,17 +48,17 @@ namespace Solvario.Fivem.Tests
         }
 
         [Fact]
-        public void HttpPlayersAndKick()
+        public async Task HttpPlayersAndKick()
         {
             using var s = Session.TwoPlayers();
             using var http = new HttpClient();
-            var players = JArray.Parse(http.GetStringAsync("http://127.0.0.1:30120/maintenance/players").Result);
+            var players = JArray.Parse(await http.GetStringAsync("http://127.0.0.1:30120/maintenance/players"));
             Assert.Equal(new[] { "Alice Admin", "Bob Builder" }, players.Select(p => (string)p["Name"]));
 
-            Assert.Equal(HttpStatusCode.NotFound, http.GetAsync("http://127.0.0.1:30120/maintenance/other").Result.StatusCode);
-            Assert.Equal(HttpStatusCode.BadRequest, Kick(http, "{\"reason\":\"x\"}"));
-            Assert.Equal(HttpStatusCode.BadRequest, Kick(http, "{\"steamId\":\"123\"}"));
-            Assert.Equal(HttpStatusCode.NoContent, Kick(http, "{\"discordId\":\"100000000000000002\",\"reason\":\"bye\"}"));
+            Assert.Equal(HttpStatusCode.NotFound, (await http.GetAsync("http://127.0.0.1:30120/maintenance/other")).StatusCode);
+            Assert.Equal(HttpStatusCode.BadRequest, await Kick(http, "{\"reason\":\"x\"}"));
+            Assert.Equal(HttpStatusCode.BadRequest, await Kick(http, "{\"steamId\":\"123\"}"));
+            Assert.Equal(HttpStatusCode.NoContent, await Kick(http, "{\"discordId\":\"100000000000000002\",\"reason\":\"bye\"}"));
             s.Expect("[server] drop 2 bye");
 
             // a caller whose address is not in whitelisted_ips
@@ -71,7 +72,7 @@ namespace Solvario.Fivem.Tests
                     return new NetworkStream(socket, true);
                 }
             });
-            Assert.Equal(HttpStatusCode.Unauthorized, other.GetAsync("http://127.0.0.1:30120/maintenance/players").Result.StatusCode);
+            Assert.Equal(HttpStatusCode.Unauthorized, (await other.GetAsync("http://127.0.0.1:30120/maintenance/players")).StatusCode);
         }
 
         [Fact]
@@ -86,9 +87,9 @@ namespace Solvario.Fivem.Tests
             s.Expect("[1] event PD:Client:PlayerEnteredScope [2]");
         }
 
-        private static HttpStatusCode Kick(HttpClient http, string body)
+        private static async Task<HttpStatusCode> Kick(HttpClient http, string body)
         {
-            return http.PostAsync("http://127.0.0.1:30120/maintenance/kickplayer", new StringContent(body, Encoding.UTF8, "application/json")).Result.StatusCode;
+            return (await http.PostAsync("http://127.0.0.1:30120/maintenance/kickplayer", new StringContent(body, Encoding.UTF8, "application/json"))).StatusCode;
         }
     }
 }
