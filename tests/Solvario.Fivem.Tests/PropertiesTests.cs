@@ -17,6 +17,14 @@ namespace Solvario.Fivem.Tests
             Press(s, id, keys);
         }
 
+        /// <summary>Knocks on Bob Stone's door through the visit menu, once the residents have loaded.</summary>
+        private static void Knock(Session s)
+        {
+            OpenMenu(s, 1, "down", "enter");
+            s.Expect("[1] properties: menu: \"Visit Property\" (~y~Knock on a residents door~s~): \"Bob Stone\" | \"~o~Go Back~s~\"");
+            Press(s, 1, "enter");
+        }
+
         private static void Press(Session s, int id, params string[] keys)
         {
             foreach (var key in keys)
@@ -103,9 +111,7 @@ namespace Solvario.Fivem.Tests
             s.Expect("[2] conceal 1 true");
             s.Send("2 pos -1005 -1000 -50"); // off the exit marker, whose help would hide the knock prompt
             s.PlayAs(1, "Jane");
-            OpenMenu(s, 1, "down", "enter");
-            s.Expect("[1] properties: menu: \"Visit Property\" (~y~Knock on a residents door~s~): \"Bob Stone\" | \"~o~Go Back~s~\"");
-            Press(s, 1, "enter");
+            Knock(s);
             s.Expect("[1] notify ~y~Knocking at Bob Stone's door...~s~");
             s.Expect("[1] notify ~g~Someone heard your knock.~s~");
             s.Expect("[2] sound DOOR_BUZZ MP_PLAYER_APARTMENT");
@@ -113,7 +119,7 @@ namespace Solvario.Fivem.Tests
             s.Send("2 press N");
             s.Expect("[1] notify ~r~Bob Stone denied you access to their home~s~");
 
-            OpenMenu(s, 1, "down", "enter", "enter");
+            Knock(s);
             s.Expect("[2] help ~y~Jane Doe~s~ is at the door!");
             s.Send("2 press Y");
             s.Expect("[1] notify ~g~Bob Stone granted you access to their home!~s~");
@@ -128,12 +134,12 @@ namespace Solvario.Fivem.Tests
             using var s = new Session();
             s.Connect(Session.Alice);
             s.PlayAs(1, "Jane");
-            OpenMenu(s, 1, "down", "enter", "enter");
+            Knock(s);
             s.Expect("[1] notify ~r~No one is home.~s~");
 
             s.Connect(Session.Bob);
             s.PlayAs(2, "Bob");
-            OpenMenu(s, 1, "down", "enter", "enter");
+            Knock(s);
             s.Expect("[2] help ~y~Jane Doe~s~ is at the door!");
             s.Send("2 press Y");
             s.Expect("[1] notify ~y~Bob Stone is no longer in their property. ~r~(Error visiting)");
