@@ -61,7 +61,7 @@ namespace Solvario.Fivem.Tests
 
             s.Send("1 command changecharacter");
             s.Nui(1, "core", "CORE_SEND_CHARACTERS_AND_DATA");
-            s.PlayAsAt(1, "John", "428.2", "-984.5", "29.7");
+            s.PlayAs(1, "John", "428.2", "-984.5", "29.7");
             s.Expect("[1] switch out");
             s.Expect("[1] teleport 428.20 -984.50 29.70");
         }
@@ -87,7 +87,7 @@ namespace Solvario.Fivem.Tests
             s.Send("1 command framework");
             var data = s.Nui(1, "core", "CORE_SEND_CHARACTERS_AND_DATA");
             Assert.False((bool)data["settings"]["IsCloudSpawningEnabled"]);
-            s.PlayAsAt(1, "Bob", "10", "20", "30");
+            s.PlayAs(1, "Bob", "10", "20", "30");
             s.Expect("[1] teleport 10.00 20.00 30.00");
             Assert.DoesNotContain(s.Host.Output, l => l == "[1] switch out");
 

@@ -147,14 +147,8 @@ namespace Solvario.Fivem.Tests
                 .First(c => (string)c["FirstName"] == firstName).ToString(Newtonsoft.Json.Formatting.None);
         }
 
-        /// <summary>Plays as the named character of the user's list (without a teleport) and waits for the framework's message.</summary>
-        public void PlayAs(int id, string firstName)
-        {
-            Post(id, "core", "spawnAsAt", new { json = Character(id, firstName) });
-            Expect($"[{id}] ", "You are now playing as " + firstName);
-        }
-
-        public void PlayAsAt(int id, string firstName, string x, string y, string z)
+        /// <summary>Plays as the named character of the user's list (at 0,0,0: no teleport) and waits for the framework's message.</summary>
+        public void PlayAs(int id, string firstName, string x = "0.0", string y = "0.0", string z = "0.0")
         {
             Post(id, "core", "spawnAsAt", new { json = Character(id, firstName), xPos = x, yPos = y, zPos = z });
             Expect($"[{id}] ", "You are now playing as " + firstName);
