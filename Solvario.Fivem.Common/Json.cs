@@ -6,7 +6,14 @@ namespace Solvario.Fivem.Common
     {
         public static T Parse<T>(string json)
         {
-            return JsonConvert.DeserializeObject<T>(json);
+            try
+            {
+                return string.IsNullOrEmpty(json) ? default : JsonConvert.DeserializeObject<T>(json);
+            }
+            catch (JsonException)
+            {
+                return default;
+            }
         }
 
         public static string Stringify(object value)

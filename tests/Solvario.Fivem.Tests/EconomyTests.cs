@@ -74,6 +74,8 @@ namespace Solvario.Fivem.Tests
 
             s.Post(1, "economy", "CreateAccount", new { name = "", initDeposit = 10, closestLoc = 40 });
             s.Expect("[1] nui economy ", "There was an error creating your bank account");
+            s.Post(1, "economy", "CreateAccount", new { name = "Empty Deposit", initDeposit = "", closestLoc = "53" });
+            s.Expect("[1] nui economy ", "There was an error creating your bank account");
             s.Post(1, "economy", "CreateAccount", new { name = "Big", initDeposit = 9000, closestLoc = 40 });
             s.Expect("[1] nui economy ", "You do not have enough cash right now to make this deposit.");
             s.Post(1, "economy", "CreateAccount", new { name = new string('x', 33), initDeposit = 10, closestLoc = 40 });
@@ -83,6 +85,10 @@ namespace Solvario.Fivem.Tests
             s.Nui(1, "economy", "ECONOMY_ENABLE_MAIN_UI");
             s.Post(1, "economy", "WithdrawCash", new { id = 1, amount = 101 });
             s.Expect("[1] nui economy ", "This account does not have enough cash right now to make this withdraw.");
+            s.Post(1, "economy", "WithdrawCash", new { id = "1", amount = "" });
+            s.Expect("[1] nui economy ", "please ensure you have entered a valid amount");
+            s.Post(1, "economy", "DepositCash", new { id = "1", amount = "" });
+            s.Expect("[1] nui economy ", "please ensure you have entered a valid amount");
 
             using (var http = new HttpClient())
             {
@@ -143,6 +149,8 @@ namespace Solvario.Fivem.Tests
             s.Send("1 command givecash 2 0");
             s.Expect("[1] nui chat ", "You must enter a valid amount to send");
             s.Send("1 command givecash 1 5");
+            s.Expect("[1] nui chat ", "Please enter a valid player id");
+            s.Send("1 command givecash 7 10");
             s.Expect("[1] nui chat ", "Please enter a valid player id");
             s.Send("1 command givecash");
             s.Expect("[1] nui chat ", "Usage: /givecash [player id] [amount]");

@@ -129,6 +129,19 @@ namespace Solvario.Fivem.Tests
         }
 
         [Fact]
+        public void LeavingThePropertyShowsThosePlayersAgain()
+        {
+            using var s = Session.TwoPlayers();
+            s.PlayAs(1, "Jane", "102", "-1902", "24");
+            s.Post(2, "core", "spawnAsAt", new { json = s.Character(2, "Bob"), ownershipId = "1" });
+            s.Expect("[2] conceal 1 true");
+            s.Expect("[2] help Press ~INPUT_CONTEXT~ to exit the property");
+            s.Send("2 press E");
+            s.Expect("[2] conceal 1 false");
+            s.Expect("[2] teleport 100.00 -1900.00 24.00");
+        }
+
+        [Fact]
         public void KnockingWhenTheOwnerIsAway()
         {
             using var s = new Session();

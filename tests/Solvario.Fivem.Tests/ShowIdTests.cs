@@ -43,6 +43,8 @@ namespace Solvario.Fivem.Tests
         {
             using var s = new Session();
             s.Connect(Session.Alice);
+            s.Send("1 command viewlastid");
+            s.Expect("[1] nui showid ", "\"license\":null");
             s.Send("1 command showid");
             s.Expect("[1] notify ~r~No one found to show your license to.");
             s.Connect(Session.Bob);

@@ -293,8 +293,8 @@ namespace Core.Economy.Client
             var initDepositStr = GetValue(data, "initDeposit", "");
             var closestLocStr = GetValue(data, "closestLoc", "");
 
-            var initialDeposit = float.Parse(initDepositStr);
-            var closestLocation = int.Parse(closestLocStr);
+            float.TryParse(initDepositStr, out var initialDeposit);
+            int.TryParse(closestLocStr, out var closestLocation);
 
             if (string.IsNullOrWhiteSpace(accountName) || string.IsNullOrWhiteSpace(initDepositStr) ||
                 string.IsNullOrWhiteSpace(closestLocStr) || initialDeposit <= 0 || closestLocation == 0)
@@ -477,8 +477,8 @@ namespace Core.Economy.Client
         {
             var idStr = GetValue(data, "id", "");
             var amountStr = GetValue(data, "amount", "");
-            var accountId = int.Parse(idStr);
-            var amount = double.Parse(amountStr);
+            int.TryParse(idStr, out var accountId);
+            double.TryParse(amountStr, out var amount);
 
             if (string.IsNullOrWhiteSpace(idStr) || string.IsNullOrWhiteSpace(amountStr) || accountId == 0 ||
                 amount == 0)
@@ -538,8 +538,8 @@ namespace Core.Economy.Client
         {
             var idStr = GetValue(data, "id", "");
             var amountStr = GetValue(data, "amount", "");
-            var accountId = int.Parse(idStr);
-            var amount = double.Parse(amountStr);
+            int.TryParse(idStr, out var accountId);
+            double.TryParse(amountStr, out var amount);
 
             if (string.IsNullOrWhiteSpace(idStr) || string.IsNullOrWhiteSpace(amountStr) || accountId == 0 ||
                 amount == 0)

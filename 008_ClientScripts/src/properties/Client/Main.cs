@@ -506,6 +506,7 @@ namespace Solvario.Fivem.Framework.Properties.Client
                 _isPreviewingProperty = false;
 
                 Tick -= InstancingTick;
+                _ = InstancingTick();
             }
             catch (Exception e)
             {

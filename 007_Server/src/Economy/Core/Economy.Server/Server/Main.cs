@@ -95,7 +95,7 @@ namespace Core.Economy.Server
         {
             var recipient = Players[recipientId];
             string playerName = player.State.Get("CharacterName");
-            string recipientName = recipient.State.Get("CharacterName");
+            string recipientName = recipient?.State.Get("CharacterName");
             if (recipient == null || recipient.Name == null || playerName == null || recipientName == null || player.Handle == recipientId.ToString())
             {
                 SendMessage(player, "Please enter a valid player id and ensure both you and the recipient have selected characters through the Framework");
