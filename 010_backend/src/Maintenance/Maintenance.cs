@@ -269,8 +269,15 @@ namespace Solvario.Fivem.Maintenance.Server
         }
 
         [EventHandler("PD:Server:Maintenance:RemovePlayerFromQueue")]
-        internal void OnRemovePlayer(string handle)
+        internal void OnRemovePlayer([FromSource] Player source, string handle)
         {
+            if (source != null && source.Handle != "0")
+            {
+                var sourceHandle = source.Handle;
+                Debug.WriteLine($"MAINTENANCE: {GetPlayerNameInternal(sourceHandle)} ({sourceHandle}) attempted to trigger a server only event (PD:Server:Maintenance:RemovePlayerFromQueue).");
+                return;
+            }
+
             RemovePlayer(handle);
         }
 

@@ -129,7 +129,7 @@ namespace SOLVARIO.Fivem.Livemap.Server
             var local = API.GetConvar("api_local", "false");
             var endpoint = local.ToLower() == "true" ? "localhost:5000" : "livemap-api.example:26366";
             var serviceName = API.GetConvar("seltaria_service_name", "");
-            var url = "ws://" + endpoint + "/livemap";
+            var url = (local.ToLower() == "true" ? "ws://" : "wss://") + endpoint + "/livemap";
 
             _socket = new SocketIO(url, new SocketIOOptions
             {

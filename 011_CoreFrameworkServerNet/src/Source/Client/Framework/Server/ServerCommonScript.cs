@@ -5,12 +5,16 @@ using Solvario.Fivem.Common;
 using static Solvario.Fivem.Common.Server.ServerCommonScript;
 using Solvario.Fivem.Core.Models;
 using System.Linq;
+using System.Threading.Tasks;
 using Solvario.Fivem.Core.Framework.Server.Api;
 
 namespace Solvario.Fivem.Core.Framework.Server
 {
     public class Main : Common.Server.ServerCommonScript
     {
+        //                                   PlayerHandle  BankAccountIds listed to that player
+        internal readonly Dictionary<string, List<int>> _listedBankAccounts = new Dictionary<string, List<int>>();
+
         public Main() : base() { }
 
         #region Events
@@ -65,13 +69,14 @@ namespace Solvario.Fivem.Core.Framework.Server
         [EventHandler("PD:Client:Framework:UpdateCharacter")]
         internal async void OnEditCharacter([FromSource] Player player, string guid, List<object> args)
         {
-            Character character = await CharacterService.UpdateCharacterAsync(int.Parse(args[0].ToString()), (string)args[1]);
+            Character character = await OwnsCharacter(player, int.Parse(args[0].ToString())) ? await CharacterService.UpdateCharacterAsync(int.Parse(args[0].ToString()), (string)args[1]) : null;
             ReturnClientCallback(player, guid, Json.Stringify(character));
         }
 
         [EventHandler("PD:Client:Framework:DeleteCharacter")]
         internal async void OnDeleteCharacter([FromSource] Player player, int characterId)
         {
+            if (!await OwnsCharacter(player, characterId)) { return; }
             await CharacterService.DeleteCharacterAsync(characterId);
         }
 
@@ -123,7 +128,8 @@ namespace Solvario.Fivem.Core.Framework.Server
         internal async void GetCharactersBankAccounts([FromSource] Player player, string guid, List<object> args)
         {
             int charId = int.Parse(args[0].ToString());
-            ICollection<BankAccount> accounts = await EconomyService.GetBankAccountsForCharacter(charId);
+            ICollection<BankAccount> accounts = await OwnsCharacter(player, charId) ? await EconomyService.GetBankAccountsForCharacter(charId) : null;
+            _listedBankAccounts[player.Handle] = accounts?.Select(a => a.BankAccountId).ToList() ?? new List<int>();
             ReturnClientCallback(player, guid, Json.Stringify(accounts));
         }
 
@@ -140,13 +146,14 @@ namespace Solvario.Fivem.Core.Framework.Server
         {
             int accountId = int.Parse(args[0].ToString());
             string data = (string)args[1];
-            BankAccount account = await EconomyService.UpdateBankAccount(accountId, data);
+            BankAccount account = OwnsBankAccount(player, accountId) ? await EconomyService.UpdateBankAccount(accountId, data) : null;
             ReturnClientCallback(player, guid, Json.Stringify(account));
         }
 
         [EventHandler("PD:Server:DeleteBankAccount")]
         internal async void DeleteBankAccount([FromSource] Player player, int accountId)
         {
+            if (!OwnsBankAccount(player, accountId)) { return; }
             await EconomyService.DeleteBankAccount(accountId);
         }
 
@@ -156,7 +163,7 @@ namespace Solvario.Fivem.Core.Framework.Server
         {
             int accountId = int.Parse(args[0].ToString());
             double modifier = double.Parse(args[1].ToString());
-            double? newBalance = await EconomyService.ModifyAccountBalance(accountId, modifier);
+            double? newBalance = OwnsBankAccount(player, accountId) ? await EconomyService.ModifyAccountBalance(accountId, modifier) : null;
             ReturnClientCallback(player, guid, newBalance);
         }
 
@@ -165,13 +172,19 @@ namespace Solvario.Fivem.Core.Framework.Server
         {
             int characterId = int.Parse(args[0].ToString());
             double modifier = double.Parse(args[1].ToString());
-            double? cash = await EconomyService.UpdateCharacterCash(characterId, modifier);
+            double? cash = await OwnsCharacter(player, characterId) ? await EconomyService.UpdateCharacterCash(characterId, modifier) : null;
             ReturnClientCallback(player, guid, cash);
         }
 
         [EventHandler("PD:Server:UpdateCharacterCash")]
-        internal async void UpdateCharacterCashOnline(int characterId, double modifier)
+        internal async void UpdateCharacterCashOnline([FromSource] Player source, int characterId, double modifier)
         {
+            if (source != null && source.Handle != "0")
+            {
+                Debug.WriteLine($"FRAMEWORK: {GetPlayerName(source)} ({source.Handle}) attempted to trigger a server only event (PD:Server:UpdateCharacterCash).");
+                return;
+            }
+
             double? cash = await EconomyService.UpdateCharacterCash(characterId, modifier);
             var playersBuilder = Players.Where(player => {
                 try
@@ -303,6 +316,22 @@ namespace Solvario.Fivem.Core.Framework.Server
             string serviceName = GetConvar("seltaria_service_name", "");
             await PatrolService.EndPatrolLog(userId, serviceName);
         }
+        #endregion
+
+        #region Ownership
+
+        internal static async Task<bool> OwnsCharacter(Player player, int characterId)
+        {
+            User user = await UserService.GetUserFromLicense(GetSteamId(player), GetDiscordId(player));
+            var chars = user == null ? null : await CharacterService.GetCharactersForUserAsync(user.UserId);
+            return chars != null && chars.Any(c => c.CharacterId == characterId);
+        }
+
+        internal bool OwnsBankAccount(Player player, int accountId)
+        {
+            return _listedBankAccounts.TryGetValue(player.Handle, out var accountIds) && accountIds.Contains(accountId);
+        }
+
         #endregion
 
         #endregion
