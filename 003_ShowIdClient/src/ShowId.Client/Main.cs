@@ -204,7 +204,7 @@ namespace Solvario.Fivem.ShowId.Client
             _lastPlayer = srcHandle;
             
             var license = Json.Parse<License>(licenseObj);
-            var headshot = await GetHeadshot(ClientPed);
+            var headshot = Players[srcHandle] == null ? "" : await GetHeadshot(Players[srcHandle].Character);
             SendNuiMessage(Json.Stringify(new
             {
                 type = "displayLicense",
@@ -219,7 +219,7 @@ namespace Solvario.Fivem.ShowId.Client
         internal async void OnDisplayBadge(int sourceId, string badgeObj)
         {
             var badge = Json.Parse<Badge>(badgeObj);
-            var headshot = await GetHeadshot(ClientPed);
+            var headshot = Players[sourceId] == null ? "" : await GetHeadshot(Players[sourceId].Character);
             SendNuiMessage(Json.Stringify(new
             {
                 type = "displayBadge",
@@ -251,7 +251,9 @@ namespace Solvario.Fivem.ShowId.Client
             {
                 foreach (LicenseType licenseType in Enum.GetValues(typeof(LicenseType)))
                 {
-                    _licenses.Add(licenseType, new License(licenseType, _character, _character.Licenses.FirstOrDefault(), GetLicenseExtras(licenseType)));
+                    var characterLicense = _character.Licenses.FirstOrDefault(l => l.LicenseType == licenseType.ToString());
+                    if (characterLicense != null)
+                        _licenses.Add(licenseType, new License(licenseType, _character, characterLicense, GetLicenseExtras(licenseType)));
                 }
             }
             

@@ -254,7 +254,7 @@ namespace Solvario.Fivem.Maintenance.Server
 
             var model = _players[handle];
 
-            if (!fixedOldName.Equals(fixedNewName) && !fixedOldDept.Equals(fixedNewDept))
+            if (!fixedOldName.Equals(fixedNewName) || !fixedOldDept.Equals(fixedNewDept))
             {
                 TriggerEvent("PD:Server:Framework:AddPatrolLogEvent", model.UserId, characterId);
             }

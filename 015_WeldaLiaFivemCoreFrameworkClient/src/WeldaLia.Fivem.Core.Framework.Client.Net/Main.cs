@@ -351,7 +351,7 @@ namespace Core.Framework.Client
                     {
                         userId = _currentUser.UserId,
                         departmentId = int.Parse(departmentId),
-                        dob = DateTime.Parse(dob).ToUniversalTime().ToString("yyyy-MM-dd"),
+                        dob = DateTime.Parse(dob, null, System.Globalization.DateTimeStyles.AdjustToUniversal).ToString("yyyy-MM-dd"),
                         firstName = firstName,
                         lastName = lastName,
                         gender = gender,
@@ -417,7 +417,7 @@ namespace Core.Framework.Client
                     Json.Stringify(new
                     {
                         departmentId = int.Parse(departmentId),
-                        dob = DateTime.Parse(dob).ToUniversalTime().ToString("yyyy-MM-dd"),
+                        dob = DateTime.Parse(dob, null, System.Globalization.DateTimeStyles.AdjustToUniversal).ToString("yyyy-MM-dd"),
                         firstName = firstName,
                         lastName = lastName,
                         gender = gender,

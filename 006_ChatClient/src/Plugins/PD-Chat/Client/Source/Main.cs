@@ -370,7 +370,7 @@ namespace Solvario.Fivem.Chat.Client
 
             API.DeleteResourceKvp($"PD_chat_twotter_{_currentCharacter.CharacterId}");
             TriggerEvent("chatMessage", "PD", new[] { 255, 0, 0 }, "Twotter account deleted.");
-            this._twotterName = null;
+            this._twotterName = LocalPlayer.Name;
         }
 
         [Command("hidedarkwebmessages")]
@@ -537,6 +537,8 @@ namespace Solvario.Fivem.Chat.Client
             }
 
             this._currentCharacter = character;
+            this._twotterName = API.GetResourceKvpString($"PD_chat_twotter_{character.CharacterId}") ?? LocalPlayer.Name;
+            this._darkWebName = API.GetResourceKvpString($"PD_chat_darkweb_{character.CharacterId}");
         }
 
         [EventHandler("PD:Client:Chat:Relay:Me")]

@@ -108,7 +108,7 @@ namespace Core.Economy.Server
                 return;
             }
 
-            if (amount <= 0)
+            if (!(amount > 0))
             {
                 SendMessage(player, "You must enter a valid amount to send");
                 return;
