@@ -89,8 +89,21 @@ namespace Solvario.Fivem.Tests
             s.Expect("[2] nui chat ", "Username should be alphanumberic and underscores only.");
             s.Send("2 command removetwotter");
             s.Expect("[2] nui chat ", "Twotter account deleted.");
+            s.Send("2 command twotter default name");
+            s.Expect("[2] nui chat ", "[\"[Twotter] Bob\",\"default name\"]");
             s.Send("2 command removetwotter");
             s.Expect("[2] nui chat ", "No custom Twotter name was set.");
+            s.Send("2 command settwotter bobby");
+            s.Send("2 command changecharacter");
+            s.Nui(2, "core", "CORE_SEND_CHARACTERS_AND_DATA");
+            s.PlayAs(2, "Rob");
+            s.Send("2 command twotter from rob");
+            s.Expect("[2] nui chat ", "[\"[Twotter] Bob\",\"from rob\"]");
+            s.Send("2 command changecharacter");
+            s.Nui(2, "core", "CORE_SEND_CHARACTERS_AND_DATA");
+            s.PlayAs(2, "Bob");
+            s.Send("2 command twotter from bob");
+            s.Expect("[2] nui chat ", "[\"[Twotter] bobby2\",\"from bob\"]");
 
             s.Send("1 command setdw cop");
             s.Expect("[1] nui chat ", "You must have a civilian character selected on the framework to register for the dark web.");

@@ -1,4 +1,8 @@
+using System;
 using System.Linq;
+using System.Net.Http;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace Solvario.Fivem.Tests
@@ -22,13 +26,27 @@ namespace Solvario.Fivem.Tests
         }
 
         [Fact]
-        public void CreatesEditsAndDeletesCharacters()
+        public async Task CreatesEditsAndDeletesCharacters()
         {
             using var s = new Session();
             s.Connect(Session.Bob);
-            s.Post(1, "core", "createNewCharacter", new { firstName = "Nina", lastName = "Row", gender = "F", money = "200", deptId = "4", dob = "1995-04-02" });
-            var data = s.Nui(1, "core", "CORE_SEND_CHARACTERS_AND_DATA");
-            var nina = data["characters"].Single(c => (string)c["FirstName"] == "Nina");
+            s.Send("1 serverevent PD:Client:Framework:DeleteCharacter [2]");
+            s.Send("1 serverevent PD:Client:Framework:UpdateCharacter [\"edit\", [2, \"{\\\"firstName\\\":\\\"Mallory\\\"}\"]]");
+            var zone = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", "Asia/Tokyo");
+            TimeZoneInfo.ClearCachedData();
+            JToken nina;
+            try
+            {
+                s.Post(1, "core", "createNewCharacter", new { firstName = "Nina", lastName = "Row", gender = "F", money = "200", deptId = "4", dob = "1995-04-02" });
+                nina = s.Nui(1, "core", "CORE_SEND_CHARACTERS_AND_DATA")["characters"].Single(c => (string)c["FirstName"] == "Nina");
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", zone);
+                TimeZoneInfo.ClearCachedData();
+            }
+            Assert.Equal("1995-04-02", ((DateTime)nina["DateOfBirth"]).ToString("yyyy-MM-dd"));
             s.Expect("[1] nui core ", "Character successfully saved");
 
             s.Post(1, "core", "editExistingChar", new { firstName = "Nina", lastName = "Lane", gender = "F", deptId = "4", dob = "1995-04-02", charid = (string)nina["CharacterId"] });
@@ -42,6 +60,10 @@ namespace Solvario.Fivem.Tests
 
             s.Post(1, "core", "createNewCharacter", new { firstName = "Nina", gender = "F", money = "200", deptId = "4", dob = "1995-04-02" });
             s.Nui(1, "core", "FRAMEWORK_ERROR_MESSAGE");
+
+            using var http = new HttpClient();
+            http.DefaultRequestHeaders.Add("X-SELTARIA-FIVEMKEY", "local-dev-key");
+            Assert.Contains("\"FirstName\":\"Jane\"", await http.GetStringAsync("http://127.0.0.1:5000/api/character/getUserCharacters/1"));
         }
 
         [Fact]

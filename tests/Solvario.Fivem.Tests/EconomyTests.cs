@@ -90,11 +90,24 @@ namespace Solvario.Fivem.Tests
             s.Post(1, "economy", "DepositCash", new { id = "1", amount = "" });
             s.Expect("[1] nui economy ", "please ensure you have entered a valid amount");
 
+            s.Connect(Session.Bob);
+            s.Send("2 listen PD:Client:CB:Return");
+            s.Send("2 serverevent PD:Server:DeleteBankAccount [1]");
+            s.Send("2 serverevent PD:CB:Server:ModifyBankAccountBalance [\"bank\", [1, 1000]]");
+            s.Expect("[2] event PD:Client:CB:Return [\"bank\",null]");
+            s.Send("2 serverevent PD:Server:CB:UpdateCharacterCash [\"cash\", [2, 1000]]");
+            s.Expect("[2] event PD:Client:CB:Return [\"cash\",null]");
+            s.Send("2 serverevent PD:Server:UpdateCharacterCash [2, 1000]");
+            s.Expect("[server] core: FRAMEWORK: ", "(2) attempted to trigger a server only event (PD:Server:UpdateCharacterCash).");
+
             using (var http = new HttpClient())
             {
                 var request = new HttpRequestMessage(HttpMethod.Put, "http://127.0.0.1:5000/api/economy/account/modifyBalance/1/-500");
                 request.Headers.Add("X-SELTARIA-FIVEMKEY", "local-dev-key");
                 Assert.Equal("-400", await (await http.SendAsync(request)).Content.ReadAsStringAsync());
+                request = new HttpRequestMessage(HttpMethod.Put, "http://127.0.0.1:5000/api/economy/cash/update/2/0");
+                request.Headers.Add("X-SELTARIA-FIVEMKEY", "local-dev-key");
+                Assert.Equal("4900", await (await http.SendAsync(request)).Content.ReadAsStringAsync());
             }
 
             s.Post(1, "economy", "closeUI", new { });
@@ -147,6 +160,8 @@ namespace Solvario.Fivem.Tests
             s.Send("2 command pay 1 401");
             s.Expect("[2] nui chat ", "You do not have enough cash to do this");
             s.Send("1 command givecash 2 0");
+            s.Expect("[1] nui chat ", "You must enter a valid amount to send");
+            s.Send("1 command givecash 2 NaN");
             s.Expect("[1] nui chat ", "You must enter a valid amount to send");
             s.Send("1 command givecash 1 5");
             s.Expect("[1] nui chat ", "Please enter a valid player id");

@@ -22,6 +22,10 @@ namespace Solvario.Fivem.Tests
             s.ExpectApi("api patrol start 1 local-dev");
             s.Send("1 serverevent PD:Server:Maintenance:NewConnection [\"alice\", \"Fake\", 9]");
             s.Expect("[server] maintenance: ", "attempted to trigger a server only event (PD:Server:Maintenance:NewConnection)");
+            s.Send("1 serverevent PD:Server:Maintenance:RemovePlayerFromQueue [\"1\"]");
+            s.Expect("[server] maintenance: ", "attempted to trigger a server only event (PD:Server:Maintenance:RemovePlayerFromQueue)");
+            s.Send("1 serverevent PD:Server:Maintenance:UpdatePlayer [2, \"Alice Admin C-101\", \"CIV\", \"Alice Admin 1A-01\", \"CIV\"]");
+            s.ExpectApi("api patrol event 1 2 local-dev");
             s.Send("1 serverevent PD:Server:Maintenance:ProcessPlayer []");
             s.Expect("[server] maintenance: ", "connected, but their license was not pending. Disconnecting.");
             s.Expect("[server] drop 1 ", "Error Code: 8");

@@ -1,3 +1,5 @@
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace Solvario.Fivem.Tests
@@ -36,6 +38,12 @@ namespace Solvario.Fivem.Tests
             var fake = s.Nui(2, "showid", "displayLicense");
             Assert.True((bool)fake["isFake"]);
             Assert.NotEqual("Jane", (string)fake["license"]["FirstName"]);
+
+            var jane = JObject.Parse(s.Character(1, "Jane"));
+            ((JArray)jane["Licenses"]).Insert(0, new JObject { ["CharacterId"] = 2, ["LicenseType"] = "CDL", ["DisplayId"] = "CDL900001", ["IssuedAt"] = "2020-01-01T00:00:00Z" });
+            s.Send("1 event PD:Framework:CharacterChanged " + new JArray(jane.ToString(Formatting.None)).ToString(Formatting.None));
+            s.Send("1 command showid 2");
+            Assert.Equal("DL100001", (string)s.Nui(2, "showid", "displayLicense")["license"]["DisplayId"]);
         }
 
         [Fact]
