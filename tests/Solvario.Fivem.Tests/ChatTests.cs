@@ -94,14 +94,10 @@ namespace Solvario.Fivem.Tests
             s.Send("2 command removetwotter");
             s.Expect("[2] nui chat ", "No custom Twotter name was set.");
             s.Send("2 command settwotter bobby");
-            s.Send("2 command changecharacter");
-            s.Nui(2, "core", "CORE_SEND_CHARACTERS_AND_DATA");
-            s.PlayAs(2, "Rob");
+            s.SwitchTo(2, "Rob");
             s.Send("2 command twotter from rob");
             s.Expect("[2] nui chat ", "[\"[Twotter] Bob\",\"from rob\"]");
-            s.Send("2 command changecharacter");
-            s.Nui(2, "core", "CORE_SEND_CHARACTERS_AND_DATA");
-            s.PlayAs(2, "Bob");
+            s.SwitchTo(2, "Bob");
             s.Send("2 command twotter from bob");
             s.Expect("[2] nui chat ", "[\"[Twotter] bobby2\",\"from bob\"]");
 

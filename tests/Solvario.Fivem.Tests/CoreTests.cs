@@ -81,9 +81,7 @@ namespace Solvario.Fivem.Tests
             s.Send("1 nui chat chatResult {\"message\":\"hello\"}");
             s.Expect("[1] nui chat ", "Jane Doe", "hello");
 
-            s.Send("1 command changecharacter");
-            s.Nui(1, "core", "CORE_SEND_CHARACTERS_AND_DATA");
-            s.PlayAs(1, "John", "428.2", "-984.5", "29.7");
+            s.SwitchTo(1, "John", "428.2", "-984.5", "29.7");
             s.Expect("[1] switch out");
             s.Expect("[1] teleport 428.20 -984.50 29.70");
         }

@@ -16,9 +16,7 @@ namespace Solvario.Fivem.Tests
             s.PlayAs(1, "John");
             s.Send("1 command dmv");
             s.Expect("[1] nui chat ", "FrameworkChatMsgRed", "You must be playing as a Civilian character");
-            s.Send("1 command changecharacter");
-            s.Nui(1, "core", "CORE_SEND_CHARACTERS_AND_DATA");
-            s.PlayAs(1, "Jane");
+            s.SwitchTo(1, "Jane");
             s.Send("1 command dmv");
             Assert.Equal("Jane", (string)s.Nui(1, "vehicles", "DMV_OPEN_UI")["Character"]["FirstName"]);
             s.Expect("[1] focus vehicles true true");

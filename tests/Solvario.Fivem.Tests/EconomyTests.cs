@@ -140,9 +140,7 @@ namespace Solvario.Fivem.Tests
             s.Expect("[1] nui chat ", "You received your hourly salary of $50 for your job as: Civilian");
             s.Expect("[1] nui economy {\"type\":\"UPDATE_CASH\",\"cash\":350.0}");
 
-            s.Send("1 command changecharacter");
-            s.Nui(1, "core", "CORE_SEND_CHARACTERS_AND_DATA");
-            s.PlayAs(1, "Rob");
+            s.SwitchTo(1, "Rob");
             s.Send("1 event PD:Client:GiveSalary []");
             s.Expect("[1] nui chat ", "You received your hourly salary of $25 in unemployment checks");
         }

@@ -154,6 +154,14 @@ namespace Solvario.Fivem.Tests
             Expect($"[{id}] ", "You are now playing as " + firstName);
         }
 
+        /// <summary>Reopens the framework with /changecharacter and plays as another character of the user's list.</summary>
+        public void SwitchTo(int id, string firstName, string x = "0.0", string y = "0.0", string z = "0.0")
+        {
+            Send($"{id} command changecharacter");
+            Nui(id, "core", "CORE_SEND_CHARACTERS_AND_DATA");
+            PlayAs(id, firstName, x, y, z);
+        }
+
         /// <summary>Posts to a NUI callback of a resource what its page would.</summary>
         public void Post(int id, string resource, string callback, object body)
         {
