@@ -20,10 +20,10 @@ namespace Solvario.Fivem.Chat.Server
 
         [SuppressMessage("ReSharper", "RedundantAssignment")]
         [EventHandler("_chat:messageEntered")]
-        internal void OnChatMessageEntered([FromSource] Player player, string author, object h, string message)
+        internal void OnChatMessageEntered([FromSource] Player player, string author, object color, string message)
         {
-            var sourceS = int.Parse(player.Handle);
-            if (string.IsNullOrEmpty(author) || string.IsNullOrEmpty(message) || !_characterNames.ContainsKey(sourceS))
+            var sourceHandle = int.Parse(player.Handle);
+            if (string.IsNullOrEmpty(author) || string.IsNullOrEmpty(message) || !_characterNames.ContainsKey(sourceHandle))
             {
                 return;
             }
@@ -33,36 +33,36 @@ namespace Solvario.Fivem.Chat.Server
                 message = REGEX.Replace(message, "");
                 TriggerClientEvent("chat:addMessage", new
                 {
-                    template = "chat", multiline = "true", args = new[] { _characterNames[sourceS].FullName, message }
+                    template = "chat", multiline = "true", args = new[] { _characterNames[sourceHandle].FullName, message }
                 });
-                Debug.WriteLine($"PDCHAT: {GetPlayerName(player)} ({_characterNames[sourceS].FullName}) ({player.Handle}) - {message}");
+                Debug.WriteLine($"PDCHAT: {GetPlayerName(player)} ({_characterNames[sourceHandle].FullName}) ({player.Handle}) - {message}");
             }
         }
 
         [EventHandler("_chat:twotterMessageEntered")]
         internal void OnTwotterMessageEntered([FromSource] Player player, string characterName, string message)
         {
-            var sourceS = int.Parse(player.Handle);
-            if (!_characterNames.ContainsKey(sourceS))
+            var sourceHandle = int.Parse(player.Handle);
+            if (!_characterNames.ContainsKey(sourceHandle))
             {
                 return;
             }
 
             TriggerClientEvent("twotterMessage", characterName, $"{message}");
-            Debug.WriteLine($"PDCHAT: {GetPlayerName(player)} ({_characterNames[sourceS].FullName}) ({player.Handle}) - /twotter {message}");
+            Debug.WriteLine($"PDCHAT: {GetPlayerName(player)} ({_characterNames[sourceHandle].FullName}) ({player.Handle}) - /twotter {message}");
         }
 
         [EventHandler("_chat:darkWebMessageEntered")]
         internal void OnDarkWebMessageEntered([FromSource] Player player, string characterName, string message)
         {
-            var sourceS = int.Parse(player.Handle);
-            if (!_characterNames.ContainsKey(sourceS))
+            var sourceHandle = int.Parse(player.Handle);
+            if (!_characterNames.ContainsKey(sourceHandle))
             {
                 return;
             }
 
             TriggerClientEvent("darkWebMessage", characterName, $"{message}");
-            Debug.WriteLine($"PDCHAT: {GetPlayerName(player)} ({_characterNames[sourceS].FullName}) ({player.Handle}) - /twotter {message}");
+            Debug.WriteLine($"PDCHAT: {GetPlayerName(player)} ({_characterNames[sourceHandle].FullName}) ({player.Handle}) - /twotter {message}");
         }
 
         [EventHandler("_chat:logRegistration")]
@@ -74,8 +74,8 @@ namespace Solvario.Fivem.Chat.Server
         [EventHandler("PD:Server:Chat:StoreCharacter")]
         internal void OnStoreCharacter([FromSource] Player player, string firstName, string lastName, int departmentType)
         {
-            var sourceS = int.Parse(player.Handle);
-            _characterNames[sourceS] = new CharacterNames
+            var sourceHandle = int.Parse(player.Handle);
+            _characterNames[sourceHandle] = new CharacterNames
             {
                 FirstName = firstName, LastName = lastName, DeptType = departmentType
             };
@@ -84,10 +84,10 @@ namespace Solvario.Fivem.Chat.Server
         [EventHandler("PD:Server:UnsetPlayerName")]
         internal void OnUnsetPlayerName(string handle)
         {
-            var handleS = int.Parse(handle);
-            if (_characterNames.ContainsKey(handleS))
+            var playerHandle = int.Parse(handle);
+            if (_characterNames.ContainsKey(playerHandle))
             {
-                _characterNames.Remove(handleS);
+                _characterNames.Remove(playerHandle);
             }
         }
 
@@ -106,8 +106,8 @@ namespace Solvario.Fivem.Chat.Server
         [EventHandler("PD:Server:Chat:RT")]
         internal void OnRt([FromSource] Player source, int jurisdiction, string jurisdictionArg, string words)
         {
-            var sourceS = int.Parse(source.Handle);
-            if (!_characterNames.ContainsKey(sourceS) || !_characterNames[sourceS].IsFirstResponder)
+            var sourceHandle = int.Parse(source.Handle);
+            if (!_characterNames.ContainsKey(sourceHandle) || !_characterNames[sourceHandle].IsFirstResponder)
             {
                 source.TriggerEvent("chat:addMessage", new
                 {
@@ -124,23 +124,23 @@ namespace Solvario.Fivem.Chat.Server
                 var value = item.Value;
                 if (value.IsFirstResponder)
                 {
-                    Players?[player]?.TriggerEvent("PD:Client:Chat:RT", jurisdiction, jurisdictionArg, _characterNames[sourceS].FullName, words);
+                    Players?[player]?.TriggerEvent("PD:Client:Chat:RT", jurisdiction, jurisdictionArg, _characterNames[sourceHandle].FullName, words);
                 }
             }
-            Debug.WriteLine($"PDCHAT: {GetPlayerName(source)} ({_characterNames[sourceS].FullName}) ({source.Handle}) - /rt {words}");
+            Debug.WriteLine($"PDCHAT: {GetPlayerName(source)} ({_characterNames[sourceHandle].FullName}) ({source.Handle}) - /rt {words}");
         }
 
         internal void Me([FromSource] Player source, string words, MeType meType = MeType.Me)
         {
-            var sourceS = int.Parse(source.Handle);
-            if (!_characterNames.ContainsKey(sourceS))
+            var sourceHandle = int.Parse(source.Handle);
+            if (!_characterNames.ContainsKey(sourceHandle))
             {
                 return;
             }
 
             words = REGEX.Replace(words, "");
             var src = source.Character.Position;
-            var args = new[] { _characterNames[sourceS].FullName, words };
+            var args = new[] { _characterNames[sourceHandle].FullName, words };
             var template = meType == MeType.MeRed ? "mer" : "me";
             foreach (var serverPlayer in Players)
             {
@@ -156,15 +156,15 @@ namespace Solvario.Fivem.Chat.Server
             }
             source.TriggerEvent("PD:Client:Chat:Relay:Me");
 
-            Debug.WriteLine($"PDCHAT: {GetPlayerName(source)} ({_characterNames[sourceS].FullName}) ({source.Handle}) - /{template} {words}");
+            Debug.WriteLine($"PDCHAT: {GetPlayerName(source)} ({_characterNames[sourceHandle].FullName}) ({source.Handle}) - /{template} {words}");
         }
 
         internal void Ooc([FromSource] Player source, string words, bool isGlobal = false)
         {
             words = REGEX.Replace(words, "");
-            var charName = GetPlayerName(source);
+            var playerName = GetPlayerName(source);
             var src = source.Character.Position;
-            var args = new[] { charName, words };
+            var args = new[] { playerName, words };
             if (isGlobal)
             {
                 TriggerClientEvent("chat:addMessage", new

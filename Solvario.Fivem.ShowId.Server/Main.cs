@@ -91,7 +91,7 @@ namespace Solvario.Fivem.ShowId.Server
         }
         
         [EventHandler("PD:Server:ShowId:DisplayBadge")]
-        internal void OnDisplayId([FromSource] Player player, int handle, string badgeObj)
+        internal void OnDisplayBadge([FromSource] Player player, int handle, string badgeObj)
         {
             if (Players[handle] == null)
             {
