@@ -77,8 +77,8 @@ namespace Solvario.Fivem.Framework.Properties.Client
                     
                     if (dist < 2500.0f)
                     {
-                        bool has = _characterProperties?.Any(p => p.Property.AddressId == address.AddressId) == true;
-                        int r = has ? 0 : 0, g = has ? 255 : 100, b = has ? 0 : 255;
+                        bool isOwned = _characterProperties?.Any(p => p.Property.AddressId == address.AddressId) == true;
+                        int r = 0, g = isOwned ? 255 : 100, b = isOwned ? 0 : 255;
 
                         World.DrawMarker(MarkerType.VerticalCylinder, coPos, Vector3.Zero, Vector3.Zero, new Vector3(1f, 1f, 1f), Color.FromArgb(150, r, g, b));
 
@@ -183,21 +183,21 @@ namespace Solvario.Fivem.Framework.Properties.Client
             bool isPreview = API.DecorGetBool(handle, PREVIEW_MODE_DECOR);
             Player[] players = Players.ToArray();
 
-            foreach (Player val in players)
+            foreach (Player player in players)
             {
                 try
                 {
-                    Ped val2 = val.Character;
-                    int handle2 = val2.Handle;
+                    Ped targetPed = player.Character;
+                    int targetHandle = targetPed.Handle;
 
-                    int srvId = val.ServerId;
-                    if (val == null || srvId == ClientCommonScript.ClientPlayer.ServerId || val2 == null)
+                    int serverId = player.ServerId;
+                    if (player == null || serverId == ClientPlayer.ServerId || targetPed == null)
                     {
                         continue;
                     }
 
-                    int targetInstance = API.DecorGetInt(handle2, CURRENT_INSTANCE_DECOR);
-                    bool targetIsPreview = API.DecorGetBool(handle2, PREVIEW_MODE_DECOR);
+                    int targetInstance = API.DecorGetInt(targetHandle, CURRENT_INSTANCE_DECOR);
+                    bool targetIsPreview = API.DecorGetBool(targetHandle, PREVIEW_MODE_DECOR);
                     bool shouldBeVisible = false;
 
                     // Rules
@@ -226,21 +226,21 @@ namespace Solvario.Fivem.Framework.Properties.Client
                         {
                             shouldBeVisible = false;
                         }
-                        else if (currentInstance == targetInstance || _invitedPlayers.Contains(srvId))
+                        else if (currentInstance == targetInstance || _invitedPlayers.Contains(serverId))
                         {
                             shouldBeVisible = true;
                         }
                     }
                     
-                    int val3 = val.Handle;
-                    bool val4 = API.NetworkIsPlayerConcealed(val3);
-                    if (!shouldBeVisible && !val4)
+                    int playerHandle = player.Handle;
+                    bool isConcealed = API.NetworkIsPlayerConcealed(playerHandle);
+                    if (!shouldBeVisible && !isConcealed)
                     {
-                        API.NetworkConcealPlayer(val3, true, true);
+                        API.NetworkConcealPlayer(playerHandle, true, true);
                     }
-                    else if (shouldBeVisible && val4)
+                    else if (shouldBeVisible && isConcealed)
                     {
-                        API.NetworkConcealPlayer(val3, false, false);
+                        API.NetworkConcealPlayer(playerHandle, false, false);
                     }
                 }
                 catch { }
@@ -276,7 +276,7 @@ namespace Solvario.Fivem.Framework.Properties.Client
         }
 
         [EventHandler("PD:Client:Properties:InviteAccepted")]
-        internal void OnInvitedAccepted(int plyrServerId)
+        internal void OnInviteAccepted(int plyrServerId)
         {
             if(!_invitedPlayers.Contains(plyrServerId))
             {
@@ -326,7 +326,7 @@ namespace Solvario.Fivem.Framework.Properties.Client
             if (response == true)
             {
                 TriggerServerEvent("PD:Server:Properties:RespondToKnock", visitorServerId, true);
-                Screen.ShowNotification(response == true ? $"~g~You granted {visitorName} access to your property~s~" : $"~r~You denied access for {visitorName}~s~");
+                Screen.ShowNotification($"~g~You granted {visitorName} access to your property~s~");
             }
             else
             {

@@ -76,8 +76,8 @@ public static class PropertiesMenu
         }
         
         // available properties
-        List<Property> availablePropertis = propertiesAtAddress.Where(p => !ownedAtAddress.Any(x => x.PropertyId == p.PropertyId)).ToList();
-        if (availablePropertis.Any())
+        List<Property> availableProperties = propertiesAtAddress.Where(p => !ownedAtAddress.Any(x => x.PropertyId == p.PropertyId)).ToList();
+        if (availableProperties.Any())
         {
             MenuItem availablePropertiesItem = new MenuItem("Available Properties", "View properties for sale")
             {
@@ -86,7 +86,7 @@ public static class PropertiesMenu
             menu.AddMenuItem(availablePropertiesItem);
 
             // just create the menu here, we don't want to open it as the bind will open it when selected
-            Menu buyPropertiesMenu = CreateBuyPropertiesMenu(availablePropertis, currentCharacter, mainScript);
+            Menu buyPropertiesMenu = CreateBuyPropertiesMenu(availableProperties, currentCharacter, mainScript);
             
             if (buyPropertiesMenu != null)
             {
@@ -217,13 +217,13 @@ public static class PropertiesMenu
         };
     }
 
-    public static Menu? CreateBuyPropertiesMenu(List<Property> availablePropertis, Character character, Main mainScript)
+    public static Menu? CreateBuyPropertiesMenu(List<Property> availableProperties, Character character, Main mainScript)
     {
-        if (availablePropertis == null || character == null) return null;
+        if (availableProperties == null || character == null) return null;
         
         Menu availablePropertiesMenu = new Menu("Available Properties", "~b~Properties for Sale~s~");
 
-        foreach (Property property in availablePropertis.Where(p => p != null))
+        foreach (Property property in availableProperties.Where(p => p != null))
         {
             string description = property.PropertyName ?? "Unknown";
             string type = property.PropertyType.PropertyTypeName ?? "Unknown";
