@@ -16,7 +16,7 @@ namespace Solvario.Fivem.Maintenance.Server
     {
         internal string[] _whitelistedIps;
 
-        internal readonly IReadOnlyDictionary<string, object> INIT_PLAYER_STATE_BAG_KPVS = new Dictionary<string, object>()
+        internal readonly IReadOnlyDictionary<string, object> INIT_PLAYER_STATE_BAG_KVPS = new Dictionary<string, object>()
         {
             { "Init", true },
             { "CharacterId", null },
@@ -115,9 +115,9 @@ namespace Solvario.Fivem.Maintenance.Server
             if (_players.Values.Any(i => i.License == license))
             {
                 var matchedPlayer = _players.First(i => i.Value.License == license);
-                var newerHandle = matchedPlayer.Key;
+                var existingHandle = matchedPlayer.Key;
                 Debug.WriteLine($"MAINTENANCE: {name} ({license}) is joining, but is already connected. Assuming player has crashed, removing existing player entry.");
-                RemovePlayer(newerHandle, license);
+                RemovePlayer(existingHandle, license);
             }
 
             if (_pendingPlayers.ContainsKey(license))
@@ -183,7 +183,7 @@ namespace Solvario.Fivem.Maintenance.Server
             var state = source.State;
             var model = _players[handle];
 
-            foreach (var item in INIT_PLAYER_STATE_BAG_KPVS)
+            foreach (var item in INIT_PLAYER_STATE_BAG_KVPS)
             {
                 state.Set(item.Key, item.Value, true);
             }
@@ -225,19 +225,19 @@ namespace Solvario.Fivem.Maintenance.Server
             else
             {
                 var license = source.GetLicenseId(false);
-                var oldHandleForSameLicense = _players.FirstOrDefault(i => i.Value.License == license).Value;
-                if (oldHandleForSameLicense != null)
+                var oldPlayerForSameLicense = _players.FirstOrDefault(i => i.Value.License == license).Value;
+                if (oldPlayerForSameLicense != null)
                 {
-                    Debug.WriteLine($"MAINTENANCE: {GetPlayerNameInternal(handle)} ({handle}) changed department and name; their handle ({handle}) was not in the players list, but their license was (under {oldHandleForSameLicense.Handle}). Updating player list entry.");
+                    Debug.WriteLine($"MAINTENANCE: {GetPlayerNameInternal(handle)} ({handle}) changed department and name; their handle ({handle}) was not in the players list, but their license was (under {oldPlayerForSameLicense.Handle}). Updating player list entry.");
                     _players.Add(handle, new ConnectedPlayer
                     {
                         Handle = handle,
                         Name = fixedNewName,
                         Department = fixedNewDept,
                         License = license,
-                        UserId = _players[oldHandleForSameLicense.Handle].UserId,
+                        UserId = _players[oldPlayerForSameLicense.Handle].UserId,
                     });
-                    _players.Remove(oldHandleForSameLicense.Handle);
+                    _players.Remove(oldPlayerForSameLicense.Handle);
                 }
                 else
                 {
@@ -339,8 +339,7 @@ namespace Solvario.Fivem.Maintenance.Server
         internal string GetPlayerNameInternal(string serverId)
         {
             var id = int.Parse(serverId);
-            var name = _fivemPlayers.ContainsKey(id) ? _fivemPlayers[id].Name : !Players.Any(i => i.Handle == serverId) ? "Unknown Player" : Players[id].Name;
-            return name;
+            return _fivemPlayers.ContainsKey(id) ? _fivemPlayers[id].Name : !Players.Any(i => i.Handle == serverId) ? "Unknown Player" : Players[id].Name;
         }
 
         internal void PendingPlayerChecks()
@@ -500,15 +499,15 @@ namespace Solvario.Fivem.Maintenance.Server
                         {
                             var activePlayers = new List<PlayerInfo>();
 
-                            foreach (var fivemPlayer in _players.Values)
+                            foreach (var connectedPlayer in _players.Values)
                             {
                                 activePlayers.Add(new PlayerInfo
                                 {
-                                    Handle = fivemPlayer.Handle,
-                                    Name = fivemPlayer.Name,
-                                    Department = fivemPlayer.Department,
-                                    JoinedAt = fivemPlayer.JoinedAt,
-                                    IsStaff = fivemPlayer.IsStaff,
+                                    Handle = connectedPlayer.Handle,
+                                    Name = connectedPlayer.Name,
+                                    Department = connectedPlayer.Department,
+                                    JoinedAt = connectedPlayer.JoinedAt,
+                                    IsStaff = connectedPlayer.IsStaff,
                                 });
                             }
 
