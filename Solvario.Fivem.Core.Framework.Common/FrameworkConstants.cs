@@ -16,7 +16,7 @@ namespace Solvario.Fivem.Core.Framework.Common
 
         #region NUI Callbacks
         // CHARACTER STUFF
-        public const string NUI_CALLBACL_CORE_CHARACTER_DELETED = "deleteCharacter";
+        public const string NUI_CALLBACK_CORE_CHARACTER_DELETED = "deleteCharacter";
         public const string NUI_CALLBACK_CORE_CHARACTER_CREATED = "createNewCharacter";
         public const string NUI_CALLBACK_CORE_CHARACTER_EDITED = "editExistingChar";
         public const string NUI_CALLBACK_SPAWN_AS_AT = "spawnAsAt";

@@ -45,9 +45,9 @@ namespace Solvario.Fivem.Core.Framework.Server
         [EventHandler("PD:Server:Framework:GetUserFromId")]
         internal async void OnGetUserById([FromSource] Player player, string guid, List<object> args)
         {
-            var sid = GetSteamId(player);
-            var did = GetDiscordId(player);
-            User user = await UserService.GetUserFromLicense(sid, did);
+            var steamId = GetSteamId(player);
+            var discordId = GetDiscordId(player);
+            User user = await UserService.GetUserFromLicense(steamId, discordId);
 
             if (user != null)
             {
@@ -186,7 +186,7 @@ namespace Solvario.Fivem.Core.Framework.Server
             }
 
             double? cash = await EconomyService.UpdateCharacterCash(characterId, modifier);
-            var playersBuilder = Players.Where(player => {
+            var matchingPlayers = Players.Where(player => {
                 try
                 {
                     int id = player.State.Get("CharacterId") ?? 0;
@@ -200,7 +200,7 @@ namespace Solvario.Fivem.Core.Framework.Server
                 }
                 return false;
             });
-            foreach (var player in playersBuilder)
+            foreach (var player in matchingPlayers)
             {
                 player.TriggerEvent("PD:Client:ForceCashDisplayUpdate", cash ?? 0);
             }
@@ -271,7 +271,7 @@ namespace Solvario.Fivem.Core.Framework.Server
         }
 
         [EventHandler("PD:Client:Framework:GetOwnershipById")]
-        internal async void OnGetOwnershiById([FromSource] Player player, string guid, List<object> args)
+        internal async void OnGetOwnershipById([FromSource] Player player, string guid, List<object> args)
         {
             int ownershipId = int.Parse(args[0].ToString());
             var ownership = await PropertyService.GetPropertyOwnershipById(ownershipId);

@@ -38,7 +38,7 @@ namespace Solvario.Fivem.Core.Framework.Server.Api
         public static async Task<string> PerformAsync(string url, string method = "GET", string bodyData = "")
         {
             var correctUrl = (_baseUrl + url).Replace("#", "%23");
-            var result = await _httpHelper.Request(correctUrl, method, bodyData, ApiClient._headers);
+            var result = await _httpHelper.Request(correctUrl, method, bodyData, _headers);
             return result.content;
         }
 
@@ -48,7 +48,7 @@ namespace Solvario.Fivem.Core.Framework.Server.Api
         public static async Task<RequestResponse> PerformAsyncResponse(string url, string method = "GET", string bodyData = "")
         {
             var correctUrl = (_baseUrl + url).Replace("#", "%23");
-            var result = await _httpHelper.Request(correctUrl, method, bodyData, ApiClient._headers);
+            var result = await _httpHelper.Request(correctUrl, method, bodyData, _headers);
             return result;
         }
 

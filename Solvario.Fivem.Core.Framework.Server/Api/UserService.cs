@@ -15,7 +15,7 @@ namespace Solvario.Fivem.Core.Framework.Server.Api
                 if (!string.IsNullOrWhiteSpace(result))
                 {
                     var user = Json.Parse<User>(result);
-                    return user ?? null;
+                    return user;
                 }
 
                 return null;
