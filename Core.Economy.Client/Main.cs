@@ -10,6 +10,7 @@ using Core.Economy.Shared.Common;
 using Solvario.Fivem.Common;
 using Solvario.Fivem.Common.Client;
 using Solvario.Fivem.Core.Models;
+using Solvario.Fivem.Models.Chat;
 using static Solvario.Fivem.Common.Client.ClientCommonScript;
 using static Solvario.Fivem.Common.Utils;
 
@@ -160,7 +161,7 @@ namespace Core.Economy.Client
         [EventHandler("PD:Client:Economy:PayService")]
         internal void PayForService(float amount)
         {
-            TriggerEvent("PD:Client:Framework:sendFrameworkMessageTemplate", 3, $"You paid - ${amount}");
+            TriggerEvent("PD:Client:Framework:sendFrameworkMessageTemplate", (int)ChatTemplate.Error, $"You paid - ${amount}");
             ModifyCharacterCash(-amount);
         }
 
@@ -283,7 +284,7 @@ namespace Core.Economy.Client
             API.RegisterNuiCallbackType(msg);
             EventHandlers[$"__cfx_nui:{msg}"] += new Action<ExpandoObject, CallbackDelegate>((body, resultCallback) =>
             {
-                CallbackDelegate _ = callback(body, resultCallback);
+                callback(body, resultCallback);
             });
         }
         

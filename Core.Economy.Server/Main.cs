@@ -18,9 +18,9 @@ namespace Core.Economy.Server
         {
             try
             {
-                var recepientId = Int32.Parse(args[0]);
+                var recipientId = Int32.Parse(args[0]);
                 var amount = Double.Parse(args[1]);
-                GiveCash(player, recepientId, amount);
+                GiveCash(player, recipientId, amount);
             }
             catch
             {
@@ -33,9 +33,9 @@ namespace Core.Economy.Server
         {
             try
             {
-                var recepientId = Int32.Parse(args[0]);
+                var recipientId = Int32.Parse(args[0]);
                 var amount = Double.Parse(args[1]);
-                GiveCash(player, recepientId, amount);
+                GiveCash(player, recipientId, amount);
             }
             catch
             {

@@ -44,8 +44,8 @@ namespace Core.Framework.Client
             RegisterNUICallback("deleteCharacter", NUICallback_DeleteCharacter);
             RegisterNUICallback("saveSettings", NUICallback_UpdateSettings);
             RegisterNUICallback("exitUI", NUICallback_Close);
-            RegisterNUICallback("getOwnershipsFor", NUI_Get_Ownerships);
-            RegisterNUICallback("forceQuit", NUI_Force_Quit);
+            RegisterNUICallback("getOwnershipsFor", NUICallback_GetOwnerships);
+            RegisterNUICallback("forceQuit", NUICallback_ForceQuit);
 
             BaseScript.TriggerEvent("chat:addTemplate", "FrameworkChatMsgGrey",
                 "<div style='background-color: rgba(34,34,34,0.4); padding-top: 5px; padding-bottom: 5px; border-radius: 5px; text-align: center;'>{1}</div");
@@ -322,8 +322,6 @@ namespace Core.Framework.Client
             }
             else
             {
-                int deptId = int.Parse(departmentId);
-
                 Action<string> cb = characterJson =>
                 {
                     try
@@ -385,8 +383,6 @@ namespace Core.Framework.Client
             }
             else
             {
-                int deptId = int.Parse(departmentId);
-
                 Action<string> cb = (characterJson) =>
                 {
                     try
@@ -436,8 +432,8 @@ namespace Core.Framework.Client
             if (charIdOut != null && int.TryParse(charIdOut, out int characterId))
             {
                 TriggerServerEvent("PD:Client:Framework:DeleteCharacter", characterId);
-                var char1 = _currentUser.Characters.FirstOrDefault(c => c.CharacterId == characterId);
-                var userRemoved = _currentUser.Characters.Remove(char1);
+                var deletedCharacter = _currentUser.Characters.FirstOrDefault(c => c.CharacterId == characterId);
+                _currentUser.Characters.Remove(deletedCharacter);
                 OpenNUI();
                 API.SendNuiMessage(Json.Stringify(new
                 {
@@ -458,7 +454,7 @@ namespace Core.Framework.Client
             return result;
         }
 
-        private CallbackDelegate NUI_Get_Ownerships(IDictionary<string, object> data, CallbackDelegate result)
+        private CallbackDelegate NUICallback_GetOwnerships(IDictionary<string, object> data, CallbackDelegate result)
         {
             var charIdOut = Solvario.Fivem.Core.Framework.Common.Utils.GetVal(data, "charid", "");
             if (charIdOut != null && int.TryParse(charIdOut, out var characterId))
@@ -515,7 +511,7 @@ namespace Core.Framework.Client
             return result;
         }
 
-        private CallbackDelegate NUI_Force_Quit(IDictionary<string, object> data, CallbackDelegate result)
+        private CallbackDelegate NUICallback_ForceQuit(IDictionary<string, object> data, CallbackDelegate result)
         {
             API.ForceSocialClubUpdate();
             result("ok");
@@ -531,15 +527,15 @@ namespace Core.Framework.Client
             var isCloudSpawningEnabled = true;
             var isDarkModeEnabled = true;
             if (!string.IsNullOrWhiteSpace(API.GetResourceKvpString("FrameworkCoreIsCloudSpawningEnabled")) &&
-                bool.TryParse(API.GetResourceKvpString("FrameworkCoreIsCloudSpawningEnabled"), out var enabled))
+                bool.TryParse(API.GetResourceKvpString("FrameworkCoreIsCloudSpawningEnabled"), out var cloudSpawning))
             {
-                isCloudSpawningEnabled = enabled;
+                isCloudSpawningEnabled = cloudSpawning;
             }
 
             if (!string.IsNullOrWhiteSpace(API.GetResourceKvpString("FrameworkCoreIsDarkThemeEnabled")) &&
-                bool.TryParse(API.GetResourceKvpString("FrameworkCoreIsDarkThemeEnabled"), out var enabled2))
+                bool.TryParse(API.GetResourceKvpString("FrameworkCoreIsDarkThemeEnabled"), out var darkMode))
             {
-                isDarkModeEnabled = enabled2;
+                isDarkModeEnabled = darkMode;
             }
 
             return new FrameworkUserSettings
@@ -622,7 +618,7 @@ namespace Core.Framework.Client
             TriggerServerCallback("PD:Server:Framework:GetUserFromId", cb);
         }
 
-        internal async void CloudTeleport(CitizenFX.Core.Vector3 location)
+        internal async void CloudTeleport(Vector3 location)
         {
             var ped = ClientPed;
 
@@ -648,7 +644,7 @@ namespace Core.Framework.Client
             EventHandlers["__cfx_nui:" + msg] += new Action<ExpandoObject, CallbackDelegate>(
                 (body, resultCallback) =>
                 {
-                    var ret = callback((IDictionary<string, object>)body, resultCallback);
+                    callback((IDictionary<string, object>)body, resultCallback);
                 });
         }
 

@@ -143,8 +143,8 @@ namespace Core.Vehicles.Client
 
                 void action(string json)
                 {
-                    var responseSuccess = Common.Json.Parse<Solvario.Fivem.Core.Models.Vehicle>(json);
-                    if (responseSuccess == null)
+                    var savedVehicle = Common.Json.Parse<Solvario.Fivem.Core.Models.Vehicle>(json);
+                    if (savedVehicle == null)
                     {
                         Function.Call(Hash.SEND_NUI_MESSAGE, Common.Json.Stringify(new
                         {
@@ -154,7 +154,7 @@ namespace Core.Vehicles.Client
                         return;
                     }
 
-                    _currentCharacter.Vehicles.Add(responseSuccess);
+                    _currentCharacter.Vehicles.Add(savedVehicle);
                     OpenNUI();
                     return;
                 };
@@ -224,8 +224,8 @@ namespace Core.Vehicles.Client
 
             void action(string json)
             {
-                var responseSuccess = Common.Json.Parse<Solvario.Fivem.Core.Models.Vehicle>(json);
-                if (responseSuccess == null)
+                var savedVehicle = Common.Json.Parse<Solvario.Fivem.Core.Models.Vehicle>(json);
+                if (savedVehicle == null)
                 {
                     Function.Call(Hash.SEND_NUI_MESSAGE, Common.Json.Stringify(new
                     {
@@ -235,7 +235,7 @@ namespace Core.Vehicles.Client
                     return;
                 }
 
-                _currentCharacter.Vehicles.Add(responseSuccess);
+                _currentCharacter.Vehicles.Add(savedVehicle);
                 OpenNUI();
                 return;
             }
@@ -297,8 +297,8 @@ namespace Core.Vehicles.Client
 
             void action(string json)
             {
-                var responseSuccess = Common.Json.Parse<Solvario.Fivem.Core.Models.Vehicle>(json);
-                if (responseSuccess == null)
+                var savedVehicle = Common.Json.Parse<Solvario.Fivem.Core.Models.Vehicle>(json);
+                if (savedVehicle == null)
                 {
                     Function.Call(Hash.SEND_NUI_MESSAGE, Common.Json.Stringify(new
                     {
@@ -311,8 +311,7 @@ namespace Core.Vehicles.Client
                 var vehicle = _currentCharacter.Vehicles.FirstOrDefault(v => v.VehicleId == vehicleId);
                 var index = _currentCharacter.Vehicles.IndexOf(vehicle);
 
-                vehicle = responseSuccess;
-                _currentCharacter.Vehicles[index] = vehicle;
+                _currentCharacter.Vehicles[index] = savedVehicle;
 
                 OpenNUI();
                 return;
@@ -377,12 +376,12 @@ namespace Core.Vehicles.Client
             }
 
             var issueDate = DateTime.Parse(validFrom).ToUniversalTime();
-            var expireyDate = DateTime.Parse(validTo).ToUniversalTime();
+            var expiryDate = DateTime.Parse(validTo).ToUniversalTime();
 
             var dataToSend = new
             {
                 ValidFrom = issueDate,
-                ValidTo = expireyDate,
+                ValidTo = expiryDate,
                 RevokedDate = licenseState == "revoked" ? DateTime.UtcNow : (DateTime?)null,
                 SuspendedUntilDate = licenseState == "suspended" ? DateTime.UtcNow : (DateTime?)null
             };
@@ -392,8 +391,7 @@ namespace Core.Vehicles.Client
                 var license = _currentCharacter.Licenses.FirstOrDefault(c => c.LicenseType == "DRIVERS");
                 var index = _currentCharacter.Licenses.IndexOf(license);
 
-                license = Common.Json.Parse<CharacterLicense>(json);
-                _currentCharacter.Licenses[index] = license;
+                _currentCharacter.Licenses[index] = Common.Json.Parse<CharacterLicense>(json);
 
                 TriggerEvent("PD:Framework:CharacterChanged", Common.Json.Stringify(_currentCharacter));
 
