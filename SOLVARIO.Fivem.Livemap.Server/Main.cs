@@ -30,9 +30,9 @@ namespace SOLVARIO.Fivem.Livemap.Server
         {
             if (!_tickInitialized)
             {
-                int mod = DateTime.Now.Minute + 1;
-                if (mod > 59) mod = 00;
-                while (DateTime.Now.Minute != mod || DateTime.Now.Second != 10) await Delay(1000);
+                int min = DateTime.Now.Minute + 1;
+                if (min > 59) min = 0;
+                while (DateTime.Now.Minute != min || DateTime.Now.Second != 10) await Delay(1000);
 
                 _tickInitialized = true;
                 return;
@@ -102,16 +102,16 @@ namespace SOLVARIO.Fivem.Livemap.Server
         [EventHandler("playerDropped")]
         internal void OnPlayerDropped([FromSource] Player player)
         {
-            PlayerData p = null;
+            PlayerData playerData = null;
             if (_players.ContainsKey(player.Handle))
             {
-                p = _players[player.Handle];
+                playerData = _players[player.Handle];
                 _players.Remove(player.Handle);
             }
 
             _droppedPlayers.Add(new DroppedPlayerInfo
             {
-                userId = p?.userId ?? 0,
+                userId = playerData?.userId ?? 0,
                 steamId = player.GetSteamId(),
                 discordId = player.GetDiscordId(),
             });

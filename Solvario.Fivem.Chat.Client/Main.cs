@@ -263,7 +263,7 @@ namespace Solvario.Fivem.Chat.Client
         [Command("setdw")]
         internal void OnSetDarkWebCommand(string[] args)
         {
-            if (this._currentCharacter == null || _currentCharacter.Department.Type != 4)
+            if (this._currentCharacter == null || _currentCharacter.Department.Type != (int)DepartmentType.Civ)
             {
                 TriggerEvent("chatMessage", "PD", new[] { 255, 0, 0 },
                     "You must have a civilian character selected on the framework to register for the dark web.");
@@ -458,7 +458,7 @@ namespace Solvario.Fivem.Chat.Client
                 {
                     name,
                     help,
-                    args = args ?? null
+                    args
                 }
             }));
         }
@@ -549,7 +549,7 @@ namespace Solvario.Fivem.Chat.Client
 
         internal void DarkWebMessage(string characterName, string message)
         {
-            if (this._currentCharacter != null && this._currentCharacter.Department.Type == 4 &&
+            if (this._currentCharacter != null && this._currentCharacter.Department.Type == (int)DepartmentType.Civ &&
                 !string.IsNullOrEmpty(this._darkWebName) && !_hideDarkWebMessages)
             {
                 API.SendNuiMessage(Json.Stringify(new
