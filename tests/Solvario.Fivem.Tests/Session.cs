@@ -11,7 +11,7 @@ using Xunit;
 namespace Solvario.Fivem.Tests
 {
     /// <summary>
-    /// One run of the program as DESIGN.md starts it: the API stand-in, then the host with the root server.cfg.
+    /// One run of the program as the README starts it: the API stand-in, then the host with the root server.cfg.
     /// Expect() looks for a line printed since the last Send.
     /// </summary>
     public sealed class Session : IDisposable
