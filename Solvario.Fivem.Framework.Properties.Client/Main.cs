@@ -138,7 +138,7 @@ namespace Solvario.Fivem.Framework.Properties.Client
                 Vector3 pedPos = ped.Position;
 
                 // Find a property within reach
-                _nearestAddress = _addresses.Where(a => Vector3.Distance(pedPos, new Vector3(a.Coordinate.X, a.Coordinate.Y, a.Coordinate.Z)) <= 1.5f).OrderByDescending(a => Vector3.Distance(pedPos, new Vector3(a.Coordinate.X, a.Coordinate.Y, a.Coordinate.Z))).FirstOrDefault();
+                _nearestAddress = _addresses.Where(a => a.Coordinate != null && Vector3.Distance(pedPos, new Vector3(a.Coordinate.X, a.Coordinate.Y, a.Coordinate.Z)) <= 1.5f).OrderBy(a => Vector3.Distance(pedPos, new Vector3(a.Coordinate.X, a.Coordinate.Y, a.Coordinate.Z))).FirstOrDefault();
                 _isNearProperty = _nearestAddress != null;
                 _isNearExit = _currentCharacterProperty?.Property?.Coordinate != null && Vector3.Distance(pedPos, new Vector3(_currentCharacterProperty.Property.Coordinate.X, _currentCharacterProperty.Property.Coordinate.Y, _currentCharacterProperty.Property.Coordinate.Z)) <= 1.5f;
 
