@@ -32,7 +32,7 @@ namespace SOLVARIO.Fivem.Livemap.Server
             {
                 int min = DateTime.Now.Minute + 1;
                 if (min > 59) min = 0;
-                while (DateTime.Now.Minute != min || DateTime.Now.Second != 10) await Delay(1000);
+                while (DateTime.Now.Minute != min || DateTime.Now.Second < 10) await Delay(1000);
 
                 _tickInitialized = true;
                 return;
@@ -50,12 +50,13 @@ namespace SOLVARIO.Fivem.Livemap.Server
 
                 if (_droppedPlayers.Count > 0)
                 {
+                    var droppedPlayers = _droppedPlayers.ToArray();
                     await _socket.EmitAsync("drop players", new
                     {
-                        players = _droppedPlayers,
+                        players = droppedPlayers,
                     });
                     
-                    _droppedPlayers.Clear();
+                    _droppedPlayers.RemoveRange(0, droppedPlayers.Length);
                 }
 
                 await Delay(2400);
