@@ -129,7 +129,7 @@ namespace Solvario.Fivem.Priority.Server
             var pname = _playerNames.ContainsKey(int.Parse(player.Handle)) ? _playerNames[int.Parse(player.Handle)] : player.Name;
             Debug.WriteLine($"PRIORITY: {pname} ({player.Handle}) transferred the ownership of the current priority.");
 
-            _priorityOwnerName = player.Name;
+            _priorityOwnerName = pname;
             _priorityOwnerLicense = player.Identifiers["license"];
             _priorityForceEndAt = null;
 

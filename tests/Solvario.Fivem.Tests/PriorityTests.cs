@@ -60,9 +60,10 @@ namespace Solvario.Fivem.Tests
             s.Expect("[1] notify Priority: ~r~Priority in progress~s~ (Bob)");
             s.Send("drop 3");
             s.Expect("[1] notify ", "disconnected: ends in 5 minute(s)");
+            s.Send("server event PD:Server:UpdatedPlayerList [\"{\\\"1\\\":\\\"Jane Doe\\\"}\"]");
             s.Send("1 command priority transfer");
-            s.Expect("[server] priority: PRIORITY: Alice (1) transferred the ownership of the current priority.");
-            s.Expect("[1] notify Priority: ~r~Priority in progress~s~ (Alice)");
+            s.Expect("[server] priority: PRIORITY: Jane Doe (1) transferred the ownership of the current priority.");
+            s.Expect("[1] notify Priority: ~r~Priority in progress~s~ (Jane Doe)");
         }
     }
 }
