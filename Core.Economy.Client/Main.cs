@@ -372,7 +372,7 @@ namespace Core.Economy.Client
             var name = GetValue(data, "name", "");
             var idStr = GetValue(data, "id", "");
 
-            var accountId = int.Parse(idStr);
+            int.TryParse(idStr, out var accountId);
 
             if (string.IsNullOrWhiteSpace(name) || string.IsNullOrWhiteSpace(idStr) || accountId == 0)
             {
@@ -430,7 +430,7 @@ namespace Core.Economy.Client
         CallbackDelegate NUICallback_DeleteAccount(IDictionary<string, object> data, CallbackDelegate result)
         {
             var idStr = GetValue(data, "id", "");
-            var accountId = int.Parse(idStr);
+            int.TryParse(idStr, out var accountId);
 
             if (string.IsNullOrWhiteSpace(idStr) || accountId == 0)
             {

@@ -89,6 +89,10 @@ namespace Solvario.Fivem.Tests
             s.Expect("[1] nui economy ", "please ensure you have entered a valid amount");
             s.Post(1, "economy", "DepositCash", new { id = "1", amount = "" });
             s.Expect("[1] nui economy ", "please ensure you have entered a valid amount");
+            s.Post(1, "economy", "EditAccount", new { name = "Renamed", id = "" });
+            s.Expect("[1] nui economy ", "An error occurred renaming your account");
+            s.Post(1, "economy", "DeleteAccount", new { id = "" });
+            s.Expect("[1] nui economy ", "An error occurred closing this account");
 
             s.Connect(Session.Bob);
             s.Send("2 listen PD:Client:CB:Return");
