@@ -435,11 +435,16 @@ namespace Solvario.Fivem.Framework.Properties.Client
                     if (!string.IsNullOrEmpty(propertiesJson))
                     {
                         _characterProperties = Json.Parse<List<CharacterProperty>>(propertiesJson);
+                        if (_characterProperties == null)
+                        {
+                            Debug.WriteLine($"Provided JSON could not be cast to type CharacterProperty: {propertiesJson}");
+                        }
                         UpdateBlips();
                     }
                 }
-                catch
+                catch (Exception e)
                 {
+                    Debug.WriteLine(e.Message);
                 }
             };
 
@@ -455,10 +460,15 @@ namespace Solvario.Fivem.Framework.Properties.Client
                     if (!string.IsNullOrEmpty(addressesJson))
                     {
                         _addresses = Json.Parse<ICollection<PropertyAddress>>(addressesJson);
+                        if (_addresses == null)
+                        {
+                            Debug.WriteLine($"Provided JSON could not be cast to type PropertyAddress: {addressesJson}");
+                        }
                     }
                 }
-                catch
+                catch (Exception e)
                 {
+                    Debug.WriteLine(e.Message);
                 }
             };
 
@@ -471,10 +481,15 @@ namespace Solvario.Fivem.Framework.Properties.Client
                     if (!string.IsNullOrEmpty(propertiesJson))
                     {
                         _properties = Json.Parse<ICollection<Property>>(propertiesJson);
+                        if (_properties == null)
+                        {
+                            Debug.WriteLine($"Provided JSON could not be cast to type Property: {propertiesJson}");
+                        }
                     }
                 }
-                catch
+                catch (Exception e)
                 {
+                    Debug.WriteLine(e.Message);
                 }
             };
 

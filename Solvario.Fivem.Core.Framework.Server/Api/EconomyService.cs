@@ -1,7 +1,9 @@
+using CitizenFX.Core;
 using Solvario.Fivem.Common;
 using Solvario.Fivem.Core.Models;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Threading.Tasks;
 
 namespace Solvario.Fivem.Core.Framework.Server.Api
@@ -53,9 +55,9 @@ namespace Solvario.Fivem.Core.Framework.Server.Api
             try
             {
                 await ApiClient.PerformAsync($"economy/account/delete/{accountId}", "DELETE");
-            } catch
+            } catch (Exception e)
             {
-
+                Debug.WriteLine($"FRAMEWORK: Could not delete bank account {accountId}: {e.Message}");
             }
         }
 

@@ -1,3 +1,5 @@
+using CitizenFX.Core;
+using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Solvario.Fivem.Common;
@@ -108,8 +110,9 @@ namespace Solvario.Fivem.Core.Framework.Server.Api
             {
                  await ApiClient.PerformAsync($"property/ownership/{ownershipId}", HttpMethod.DELETE, "");
             }
-            catch
+            catch (Exception e)
             {
+                Debug.WriteLine($"FRAMEWORK: Could not delete property ownership {ownershipId}: {e.Message}");
             }
         }
     }

@@ -1,3 +1,5 @@
+using CitizenFX.Core;
+using System;
 using System.Threading.Tasks;
 using Solvario.Fivem.Common;
 using Solvario.Fivem.Core.Models;
@@ -72,8 +74,9 @@ namespace Solvario.Fivem.Core.Framework.Server.Api
             {
                 await ApiClient.PerformAsync($"vehicle/delete/{vehicleId}", HttpMethod.DELETE, "");
             }
-            catch
+            catch (Exception e)
             {
+                Debug.WriteLine($"FRAMEWORK: Could not delete vehicle {vehicleId}: {e.Message}");
             }
         }
     }
