@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Dynamic;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using CitizenFX.Core;
@@ -294,7 +295,7 @@ namespace Core.Economy.Client
             var initDepositStr = GetValue(data, "initDeposit", "");
             var closestLocStr = GetValue(data, "closestLoc", "");
 
-            float.TryParse(initDepositStr, out var initialDeposit);
+            float.TryParse(initDepositStr, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var initialDeposit);
             int.TryParse(closestLocStr, out var closestLocation);
 
             if (string.IsNullOrWhiteSpace(accountName) || string.IsNullOrWhiteSpace(initDepositStr) ||
@@ -479,7 +480,7 @@ namespace Core.Economy.Client
             var idStr = GetValue(data, "id", "");
             var amountStr = GetValue(data, "amount", "");
             int.TryParse(idStr, out var accountId);
-            double.TryParse(amountStr, out var amount);
+            double.TryParse(amountStr, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var amount);
 
             if (string.IsNullOrWhiteSpace(idStr) || string.IsNullOrWhiteSpace(amountStr) || accountId == 0 ||
                 amount == 0)
@@ -540,7 +541,7 @@ namespace Core.Economy.Client
             var idStr = GetValue(data, "id", "");
             var amountStr = GetValue(data, "amount", "");
             int.TryParse(idStr, out var accountId);
-            double.TryParse(amountStr, out var amount);
+            double.TryParse(amountStr, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var amount);
 
             if (string.IsNullOrWhiteSpace(idStr) || string.IsNullOrWhiteSpace(amountStr) || accountId == 0 ||
                 amount == 0)

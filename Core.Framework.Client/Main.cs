@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Dynamic;
+using System.Globalization;
 using System.Linq;
 using Solvario.Fivem.Common;
 using Solvario.Fivem.Common.Client;
@@ -217,9 +218,9 @@ namespace Core.Framework.Client
             string yPos = Solvario.Fivem.Core.Framework.Common.Utils.GetVal(data, "yPos", "0.0");
             string zPos = Solvario.Fivem.Core.Framework.Common.Utils.GetVal(data, "zPos", "0.0");
 
-            float x = float.Parse(xPos);
-            float y = float.Parse(yPos);
-            float z = float.Parse(zPos);
+            float x = float.Parse(xPos, CultureInfo.InvariantCulture);
+            float y = float.Parse(yPos, CultureInfo.InvariantCulture);
+            float z = float.Parse(zPos, CultureInfo.InvariantCulture);
 
             if (!string.IsNullOrWhiteSpace(characterJson))
             {

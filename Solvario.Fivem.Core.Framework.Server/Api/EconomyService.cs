@@ -65,8 +65,8 @@ namespace Solvario.Fivem.Core.Framework.Server.Api
         {
             try
             {
-                string res = await ApiClient.PerformAsync($"economy/account/modifyBalance/{accountId}/{modifier}", "PUT");
-                double newBalance = double.Parse(res);
+                string res = await ApiClient.PerformAsync($"economy/account/modifyBalance/{accountId}/{modifier.ToString(CultureInfo.InvariantCulture)}", "PUT");
+                double newBalance = double.Parse(res, CultureInfo.InvariantCulture);
                 return newBalance;
             } catch
             {
@@ -78,8 +78,8 @@ namespace Solvario.Fivem.Core.Framework.Server.Api
         {
             try
             {
-                string res = await ApiClient.PerformAsync($"economy/cash/update/{characterId}/{modifier}", "PUT");
-                return double.Parse(res);
+                string res = await ApiClient.PerformAsync($"economy/cash/update/{characterId}/{modifier.ToString(CultureInfo.InvariantCulture)}", "PUT");
+                return double.Parse(res, CultureInfo.InvariantCulture);
             } catch
             {
                 return null;

@@ -81,7 +81,7 @@ namespace Solvario.Fivem.Tests
             s.Send("1 nui chat chatResult {\"message\":\"hello\"}");
             s.Expect("[1] nui chat ", "Jane Doe", "hello");
 
-            s.SwitchTo(1, "John", "428.2", "-984.5", "29.7");
+            Session.InCulture("de-DE", () => s.SwitchTo(1, "John", "428.2", "-984.5", "29.7"));
             s.Expect("[1] switch out");
             s.Expect("[1] teleport 428.20 -984.50 29.70");
         }

@@ -44,12 +44,15 @@ namespace Solvario.Fivem.Tests
             Assert.Equal("FLEECA", (string)account["FinancialInstitution"]);
             s.Expect("[1] nui economy {\"type\":\"UPDATE_CASH\",\"cash\":4000.0}");
 
-            s.Post(1, "economy", "DepositCash", new { id = 1, amount = 500 });
-            Assert.Equal(1500, (double)s.Nui(1, "economy", "ECONOMY_ENABLE_MAIN_UI")["bankAccounts"][0]["Balance"]);
-            s.Expect("[1] nui economy {\"type\":\"UPDATE_CASH\",\"cash\":3500.0}");
+            Session.InCulture("de-DE", () =>
+            {
+                s.Post(1, "economy", "DepositCash", new { id = 1, amount = 500.5 });
+                Assert.Equal(1500.5, (double)s.Nui(1, "economy", "ECONOMY_ENABLE_MAIN_UI")["bankAccounts"][0]["Balance"]);
+            });
+            s.Expect("[1] nui economy {\"type\":\"UPDATE_CASH\",\"cash\":3499.5}");
             s.Post(1, "economy", "WithdrawCash", new { id = 1, amount = 200 });
-            Assert.Equal(1300, (double)s.Nui(1, "economy", "ECONOMY_ENABLE_MAIN_UI")["bankAccounts"][0]["Balance"]);
-            s.Expect("[1] nui economy {\"type\":\"UPDATE_CASH\",\"cash\":3700.0}");
+            Assert.Equal(1300.5, (double)s.Nui(1, "economy", "ECONOMY_ENABLE_MAIN_UI")["bankAccounts"][0]["Balance"]);
+            s.Expect("[1] nui economy {\"type\":\"UPDATE_CASH\",\"cash\":3699.5}");
             s.Post(1, "economy", "EditAccount", new { name = "Rainy day", id = 1 });
             Assert.Equal("Rainy day", (string)s.Nui(1, "economy", "ECONOMY_ENABLE_MAIN_UI")["bankAccounts"][0]["AccountName"]);
             s.Post(1, "economy", "DeleteAccount", new { id = 1 });

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -160,6 +161,20 @@ namespace Solvario.Fivem.Tests
             Send($"{id} command changecharacter");
             Nui(id, "core", "CORE_SEND_CHARACTERS_AND_DATA");
             PlayAs(id, firstName, x, y, z);
+        }
+
+        /// <summary>Runs the steps with the threads that set no culture of their own (the host's among them) in the named culture.</summary>
+        public static void InCulture(string name, Action steps)
+        {
+            CultureInfo.DefaultThreadCurrentCulture = new CultureInfo(name);
+            try
+            {
+                steps();
+            }
+            finally
+            {
+                CultureInfo.DefaultThreadCurrentCulture = null;
+            }
         }
 
         /// <summary>Posts to a NUI callback of a resource what its page would.</summary>
