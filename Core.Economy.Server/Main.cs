@@ -22,7 +22,7 @@ namespace Core.Economy.Server
                 var amount = Double.Parse(args[1]);
                 GiveCash(player, recipientId, amount);
             }
-            catch
+            catch (Exception e) when (e is FormatException || e is OverflowException || e is IndexOutOfRangeException)
             {
                 SendMessage(player, "Usage: /givecash [player id] [amount]");
             }
@@ -37,7 +37,7 @@ namespace Core.Economy.Server
                 var amount = Double.Parse(args[1]);
                 GiveCash(player, recipientId, amount);
             }
-            catch
+            catch (Exception e) when (e is FormatException || e is OverflowException || e is IndexOutOfRangeException)
             {
                 SendMessage(player, "Usage: /pay [player id] [amount]");
             }
