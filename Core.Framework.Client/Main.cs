@@ -149,7 +149,7 @@ namespace Core.Framework.Client
         {
             try
             {
-                if (_currentUser.UserDepartments.Count == 0 ||
+                if (_currentUser == null || _currentUser.UserDepartments.Count == 0 ||
                     _currentUser.UserDepartments.Where(ud => ud.Department.IsInGame).Count() == 0 ||
                     _currentUser.UserDepartments.Where(ud => ud.IsPrimary).Count() == 0)
                 {
@@ -159,6 +159,11 @@ namespace Core.Framework.Client
                         data =
                             "The Framework could not detect your user account, please try again or contact your CoC if you believe this is an error"
                     }));
+                    API.SetNuiFocus(true, true);
+                    if (firstRun)
+                    {
+                        API.ShutdownLoadingScreenNui();
+                    }
                     return;
                 }
 

@@ -23,6 +23,11 @@ namespace Solvario.Fivem.Tests
 
             s.Send("connect Carol steam:110000100000099 license:carol");
             s.Nui(2, "core", "CORE_NO_USER");
+            s.Expect("[2] loading screen closed");
+            s.Send("connect Dana steam:110000100000003 license:dana");
+            s.Nui(3, "core", "CORE_NO_USER");
+            s.Expect("[3] focus core true true");
+            s.Expect("[3] loading screen closed");
         }
 
         [Fact]
