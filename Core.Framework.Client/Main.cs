@@ -234,14 +234,15 @@ namespace Core.Framework.Client
                     Department = new Department { ShortName = "None" },
                     DepartmentId = -1
                 };
-                _currentCharacter = Json.Parse<Character>(characterJson);
-                if (_currentCharacter == null)
+                var character = Json.Parse<Character>(characterJson);
+                if (character == null)
                 {
                     Debug.WriteLine("Provided JSON could not be cast to type Character");
                     Debug.WriteLine(characterJson);
                     result("ok");
                     return result;
                 }
+                _currentCharacter = character;
 
                 BaseScript.TriggerEvent("PD:Framework:CharacterChanged", characterJson);
 

@@ -132,6 +132,8 @@ namespace Solvario.Fivem.Tests
             s.Send("1 command dob");
             s.Expect("[1] nui chat ", "You must select a character");
             s.PlayAs(1, "Jane");
+            s.Post(1, "core", "spawnAsAt", new { json = "not json" });
+            s.Expect("[1] core: Provided JSON could not be cast to type Character");
             s.Send("1 command dob");
             s.Expect("[1] nui chat ", "Jane Doe's date of birth is: 07/21/1992");
         }
