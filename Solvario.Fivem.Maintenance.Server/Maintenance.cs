@@ -236,6 +236,9 @@ namespace Solvario.Fivem.Maintenance.Server
                         Department = fixedNewDept,
                         License = license,
                         UserId = _players[oldPlayerForSameLicense.Handle].UserId,
+                        IsStaff = oldPlayerForSameLicense.IsStaff,
+                        SessionGuid = oldPlayerForSameLicense.SessionGuid,
+                        JoinedAt = oldPlayerForSameLicense.JoinedAt,
                     });
                     _players.Remove(oldPlayerForSameLicense.Handle);
                 }

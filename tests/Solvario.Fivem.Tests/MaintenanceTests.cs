@@ -59,6 +59,13 @@ namespace Solvario.Fivem.Tests
             var players = JArray.Parse(await http.GetStringAsync("http://127.0.0.1:30120/maintenance/players"));
             Assert.Equal(new[] { "Alice Admin", "Bob Builder" }, players.Select(p => (string)p["Name"]));
 
+            // Alice joins again as 3, then her old client (1) picks a character: her entry moves back to 1
+            s.Connect(Session.Alice);
+            s.Send("1 serverevent PD:Server:Maintenance:UpdatePlayer [2, \"Alice Admin C-101\", \"CIV\", \"\", \"\"]");
+            s.Expect("[server] maintenance: ", "Updating player list entry.");
+            players = JArray.Parse(await http.GetStringAsync("http://127.0.0.1:30120/maintenance/players"));
+            Assert.True((bool)players.Single(p => (string)p["Handle"] == "1")["IsStaff"]);
+
             Assert.Equal(HttpStatusCode.NotFound, (await http.GetAsync("http://127.0.0.1:30120/maintenance/other")).StatusCode);
             Assert.Equal(HttpStatusCode.BadRequest, await Kick(http, "{\"reason\":\"x\"}"));
             Assert.Equal(HttpStatusCode.BadRequest, await Kick(http, "{\"steamId\":\"123\"}"));
