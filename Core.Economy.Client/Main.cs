@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Dynamic;
-using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using CitizenFX.Core;
@@ -295,7 +294,7 @@ namespace Core.Economy.Client
             var initDepositStr = GetValue(data, "initDeposit", "");
             var closestLocStr = GetValue(data, "closestLoc", "");
 
-            float.TryParse(initDepositStr, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var initialDeposit);
+            var initialDeposit = GetValue(data, "initDeposit", 0f);
             int.TryParse(closestLocStr, out var closestLocation);
 
             if (string.IsNullOrWhiteSpace(accountName) || string.IsNullOrWhiteSpace(initDepositStr) ||
@@ -480,7 +479,7 @@ namespace Core.Economy.Client
             var idStr = GetValue(data, "id", "");
             var amountStr = GetValue(data, "amount", "");
             int.TryParse(idStr, out var accountId);
-            double.TryParse(amountStr, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var amount);
+            var amount = GetValue(data, "amount", 0.0);
 
             if (string.IsNullOrWhiteSpace(idStr) || string.IsNullOrWhiteSpace(amountStr) || accountId == 0 ||
                 amount == 0)
@@ -541,7 +540,7 @@ namespace Core.Economy.Client
             var idStr = GetValue(data, "id", "");
             var amountStr = GetValue(data, "amount", "");
             int.TryParse(idStr, out var accountId);
-            double.TryParse(amountStr, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var amount);
+            var amount = GetValue(data, "amount", 0.0);
 
             if (string.IsNullOrWhiteSpace(idStr) || string.IsNullOrWhiteSpace(amountStr) || accountId == 0 ||
                 amount == 0)
